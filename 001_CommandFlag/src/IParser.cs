@@ -1,0 +1,13 @@
+namespace CommandFlag
+{
+    /// <summary>
+    /// Parse is only called after CanParse returned true; Flag stores its result.
+    /// </summary>
+    interface IParser
+    {
+        bool CanParse(string arg);
+        object Parse(string arg);
+    }
+
+   
+}

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CommandFlag.Spliters
+{
+    class SlashSpliter : ISpliter
+    {
+
+        public bool CanSplit(string input)
+        {
+            // "//" is an escape, not a separator: "a//b" becomes "a|b" and is rejected.
+            return input.Replace(@"//", "|").IndexOf('/') > -1;
+        }
+
+        public string[] Splite(string input)
+        {
+            var replaced = input.Replace(@"//", @"|");
+            Stack<string> stack = new Stack<string>();
+            int lastIndex = replaced.IndexOf('/');
+            int lastlast = 0;
+
+            // Text before the first slash is dropped.
+            string txt = replaced.Substring(lastIndex + 1);
+
+            while ((lastlast = txt.IndexOf('/')) > 0)
+            {
+                stack.Push(txt.Substring(0, lastlast).Replace(@"|", @"//"));
+                txt = txt.Substring(lastlast + 1);
+            }
+            if (txt.Length > 0)
+            {
+                stack.Push(txt.Replace(@"|", @"//"));
+            }
+            // Stack order reverses the segments: "/a=1/b" yields ["b", "a=1"].
+            return stack.ToArray();
+        }
+       
+
+    }
+}

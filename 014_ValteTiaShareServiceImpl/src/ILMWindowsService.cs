@@ -1,0 +1,9 @@
+namespace ValteTia.ShareService.Impl
+{
+    interface ILMWindowsService
+    {
+        void Start();
+
+        void Stop();
+    }
+}

@@ -1,0 +1,29 @@
+using ValteTia.Updater;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ValteTia.ShareService.Impl.Services
+{
+    public static class RouteTable
+    {
+        static Dictionary<string, WsApiController> _routers = new Dictionary<string, WsApiController>(StringComparer.OrdinalIgnoreCase);
+
+
+        public static void Map(Func<IDictionary<string,WsApiController>> factory)
+        {
+            var cons = factory();
+            _routers = _routers.Concat(cons).ToDictionary(k => k.Key, v => v.Value, StringComparer.OrdinalIgnoreCase);
+        }
+
+        public static bool TryGetController(string path, out WsApiController controller)
+        {
+            if(_routers.TryGetValue(path,out controller))
+            {
+                return true;
+            }
+
+            throw new ArgumentNullException("map error not found handler");
+        }
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+
+namespace ValteTia.Updater
+{
+    public class ConfigOptions
+    {
+        public string DirPath { get; private set; }
+
+        public string TargetPath { get; private set; }
+
+        public string TargetXmlName { get; private set; }
+
+        public string AppRootDir { get; private set; }
+
+        public string[] IgnoreFile { get; private set; }
+
+        public ConfigOptions(string dirpath, string appRootPath, string targetPath, string[] ignoreFile)
+        {
+            this.DirPath = dirpath; //生产目录
+            this.TargetPath = targetPath;
+            this.AppRootDir = appRootPath;
+            var moduleName = string.Join("|", dirpath.Replace(appRootPath, "").Split(new char[] { '\\' }));
+            moduleName = moduleName.Split('_')[0];
+            this.TargetXmlName = moduleName.Replace('|','_') +".xml"; //输出文件名
+            this.IgnoreFile = ignoreFile; //忽略文件 (根据开发环境需要-忽略配置文件等)
+        }
+    }
+
+
+
+    public class ConfiGenerator
+    {
+        private ConfigOptions _options;
+
+        public ConfiGenerator(ConfigOptions options) {     
+            _options = options;
+        }
+
+        public bool GenerateConfig() {
+            var doc = new XmlDocument();
+
+            var root = doc.CreateElement("updateFiles");
+            root.SetAttribute("version", DateTime.Now.ToString("yyyyMMddHHmmss"));
+
+            var dec = doc.CreateXmlDeclaration("1.0", "utf-8", null);
+            doc.AppendChild(dec);
+
+            var dicInfo = new DirectoryInfo(_options.DirPath);
+            PopuAllDirectory(doc, root, dicInfo);
+
+            doc.AppendChild(root);
+            doc.Save(Path.Combine(_options.TargetPath, _options.TargetXmlName));
+            return true;
+        }
+
+
+        private void PopuAllDirectory(XmlDocument doc ,XmlElement root, DirectoryInfo dicInfo)
+        {
+            foreach (var dic in dicInfo.GetFiles())
+            {
+                if (dic.Name.EndsWith(".pdb")) continue;
+                if (_options.IgnoreFile.Contains(dic.Name, StringComparer.OrdinalIgnoreCase)) continue;
+
+                var tempStr = dicInfo.FullName.Replace(_options.AppRootDir, "").Replace("\\", "/");
+                var rs = string.Empty;
+                if (tempStr != string.Empty)
+                {
+                    var dictoryNames = tempStr.Split(new char[] { '/' }).Where(pp => !string.IsNullOrWhiteSpace(pp)).
+                        Select(pp=>pp.Split('_')[0]).ToArray();
+                    rs = string.Join("/", dictoryNames) + "/";
+                }
+
+
+                var fileEle = doc.CreateElement("file");
+                fileEle.SetAttribute("path", rs + dic.Name);
+                fileEle.SetAttribute("url",  rs + dic.Name);
+
+                var fver = FileVersionInfo.GetVersionInfo(dic.FullName).FileVersion;
+                fileEle.SetAttribute("lastver", string.IsNullOrWhiteSpace(fver) ? "1.0.0.0" : fver);
+                fileEle.SetAttribute("size", dic.Length.ToString());
+                fileEle.SetAttribute("needRestart", "false");//暂时不存在重启的需求
+                fileEle.SetAttribute("hash", GetMD5HashFromFile(dic));
+                root.AppendChild(fileEle);
+            }
+
+
+            foreach (var dir in dicInfo.GetDirectories())
+            {
+                if (_options.IgnoreFile.Contains(dir.Name, StringComparer.OrdinalIgnoreCase)) continue;
+                PopuAllDirectory(doc, root, dir);
+            }
+        }
+
+        protected string GetMD5HashFromFile(FileInfo fileInfo)
+        {
+
+            FileStream fs = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+
+            byte[] retVal = md5.ComputeHash(fs);
+
+            fs.Close();
+
+
+            StringBuilder sb = new StringBuilder();
+
+            for (int i = 0; i < retVal.Length; i++)
+            {
+
+                sb.Append(retVal[i].ToString("x2"));
+
+            }
+
+
+            return sb.ToString();
+
+        }
+
+    }
+}
