@@ -1,5 +1,5 @@
 using Lemon.Core.Client.Http;
-using Lemon.Core.Client.Ioc;
+using Lemon.Core.Client.Container;
 using ValteTia.Updater;
 using ValteTia.ShareService.Impl.Services;
 using System.Collections.Generic;

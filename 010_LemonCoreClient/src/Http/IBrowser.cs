@@ -1,0 +1,7 @@
+namespace Lemon.Core.Client.Http
+{
+    public interface IBrowser
+    {
+        void OpenWindow(string navigate);
+    }
+}
