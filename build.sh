@@ -7,16 +7,20 @@ cd "$(dirname "$0")"
 PARTS=(
   001_CommandFlag/CommandFlag.csproj
   003_LemonAccMetadata/Lemon.Acc.Metadata.csproj
+  004_LemonAccServiceImpl/Lemon.Acc.Service.Impl.csproj
   006_LemonAccountService/Lemon.Account.Service.csproj
+  007_LemonAccountServiceImpl/Lemon.Account.Service.Impl.csproj
   008_ValteTiaConfig/ValteTia.Config.csproj
   010_LemonCoreClient/Lemon.Core.Client.csproj
   012_LemonNewsStarter/Lemon.News.Starter.csproj
   013_LemonStatistic/Lemon.Statistic.csproj
   014_ValteTiaShareServiceImpl/ValteTia.ShareService.Impl.csproj
   016_ValteTiaUpdater/ValteTia.Updater.csproj
+  examples/Services/ServicesExample.csproj
+  stubs/WebStub/WebStub.csproj
 )
 for p in "${PARTS[@]}"; do
-  dotnet build "$p" -nologo -v q -clp:ErrorsOnly
+  log=$(dotnet build "$p" -nologo -v q 2>&1) || { echo "$log"; exit 1; }
 done
 
 # lay DEST PART FILE...: copies the named files of a built part into out/DEST.
@@ -26,8 +30,13 @@ lay() {
   for f in "$@"; do cp -r "$bin/$f" "$dest/"; done
 }
 rm -rf out
-lay App 001_CommandFlag CommandFlag.dll
+SHARED=(CommandFlag.dll Lemon.Core.Client.dll Newtonsoft.Json.dll System.Reactive.dll
+  System.Runtime.CompilerServices.Unsafe.dll System.Threading.Tasks.Extensions.dll)
+lay App examples/Services "${SHARED[@]}" ServicesExample.exe ServicesExample.exe.config
 lay App/Core_1 010_LemonCoreClient Lemon.Core.Client.dll
 lay App/Config_1 008_ValteTiaConfig ValteTia.Config.dll
+cp -r 008_ValteTiaConfig/server out/App/Config_1/
+lay App/Module/AccService_1 004_LemonAccServiceImpl Lemon.Acc.Service.Impl.dll Lemon.Acc.Metadata.dll
+lay App/Module/AccountService_1 007_LemonAccountServiceImpl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
 lay App/Service_1 016_ValteTiaUpdater ValteTia.Updater.dll
 echo "built: out/"

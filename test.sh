@@ -6,6 +6,9 @@ cd "$(dirname "$0")"
 ./build.sh >/dev/null || { echo "build failed"; echo "0 passed, 1 failed"; exit 1; }
 dotnet build tests/Tests.csproj -nologo -v q -clp:NoSummary >/dev/null || { dotnet build tests/Tests.csproj -nologo -v q; echo "0 passed, 1 failed"; exit 1; }
 
+source stubs/run.sh
+start_web || { echo "0 passed, 1 failed"; exit 1; }
+
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -xml .run-results.xml | tee .run-log.txt
 total=$(grep -o 'total="[0-9]*"' .run-results.xml | head -1 | grep -o '[0-9]*')

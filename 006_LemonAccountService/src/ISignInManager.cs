@@ -12,7 +12,12 @@ namespace Lemon.Account.Service
         Ok = 1,
         Error = 2,
         PasswordOrUserName=4,
-        VerifyCode=8
+        VerifyCode=8,
+        // The names SignInManager returns.
+        Success = Ok,
+        NetworkError = Error,
+        UserInvalid = PasswordOrUserName,
+        AuthCodeInvalid = VerifyCode
     }
     public interface ISignInManager
     {

@@ -1,0 +1,19 @@
+# Sourced by test.sh and start.sh: starts stand-ins in the background and stops them on exit.
+mkdir -p .run
+STUB_PIDS=()
+stop_stubs() { [ ${#STUB_PIDS[@]} -gt 0 ] && kill "${STUB_PIDS[@]}" 2>/dev/null; wait 2>/dev/null; return 0; }
+trap stop_stubs EXIT
+port_open() { (echo >"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+wait_port() {
+  for _ in $(seq 100); do port_open "$1" && return 0; sleep 0.2; done
+  echo "port $1 did not open" >&2; return 1
+}
+# The web stand-in on http://localhost:8780/; it writes its log (with the SMS codes) to .run/webstub.log.
+# "start_web reuse" keeps one that is already running (as `./start.sh web` runs it).
+start_web() {
+  [ "${1:-}" = reuse ] && port_open 8780 && return 0
+  export WEBSTUB_LOG="$PWD/.run/webstub.log"
+  mono stubs/WebStub/bin/Debug/net48/WebStub.exe >"$WEBSTUB_LOG" 2>&1 &
+  STUB_PIDS+=($!)
+  wait_port 8780
+}
