@@ -16,6 +16,7 @@ PARTS=(
   013_LemonStatistic/Lemon.Statistic.csproj
   014_ValteTiaShareServiceImpl/ValteTia.ShareService.Impl.csproj
   016_ValteTiaUpdater/ValteTia.Updater.csproj
+  LMService/LMService.csproj
   examples/Services/ServicesExample.csproj
   stubs/WebStub/WebStub.csproj
 )
@@ -38,5 +39,7 @@ lay App/Config_1 008_ValteTiaConfig ValteTia.Config.dll
 cp -r 008_ValteTiaConfig/server out/App/Config_1/
 lay App/Module/AccService_1 004_LemonAccServiceImpl Lemon.Acc.Service.Impl.dll Lemon.Acc.Metadata.dll
 lay App/Module/AccountService_1 007_LemonAccountServiceImpl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
-lay App/Service_1 016_ValteTiaUpdater ValteTia.Updater.dll
+mkdir -p out/App/Themes_1 out/App/Plugin
+lay App/Service_1 014_ValteTiaShareServiceImpl "${SHARED[@]:1}" ValteTia.ShareService.Impl.dll ValteTia.ShareService.Impl.dll.config ValteTia.Updater.dll websocket-sharp.dll
+lay LMService LMService LMService.exe LMService.exe.config
 echo "built: out/"

@@ -12,8 +12,18 @@ wait_port() {
 # "start_web reuse" keeps one that is already running (as `./start.sh web` runs it).
 start_web() {
   [ "${1:-}" = reuse ] && port_open 8780 && return 0
+  export WEBSTUB_RELEASE="${WEBSTUB_RELEASE:-$PWD/.run/release/App}"
   export WEBSTUB_LOG="$PWD/.run/webstub.log"
   mono stubs/WebStub/bin/Debug/net48/WebStub.exe >"$WEBSTUB_LOG" 2>&1 &
   STUB_PIDS+=($!)
   wait_port 8780
+}
+# A newer release of one module for the update stand-in, in .run/release/App: the installed tree with
+# Module/AccService rebuilt as version 1.0.1 (changed files) with its documentation file (an added file).
+make_release() {
+  rm -rf .run/release && mkdir -p .run/release && cp -r out/App .run/release/App
+  dotnet build 004_LemonAccServiceImpl/Lemon.Acc.Service.Impl.csproj -c Release -p:Version=1.0.1 \
+    -p:GenerateDocumentationFile=true -nologo -v q >/dev/null || return 1
+  rm -rf .run/release/App/Module/AccService_* && mkdir -p .run/release/App/Module/AccService_2
+  cp 004_LemonAccServiceImpl/bin/Release/net48/Lemon.Acc.{Service.Impl.dll,Service.Impl.xml,Metadata.dll} .run/release/App/Module/AccService_2/
 }

@@ -4,9 +4,9 @@ namespace ValteTia.ShareService.Impl
 {
     public class LMUpdateServer : UpdateServiceTempl
     {
-        private readonly string _srcPath = @"App\";
-        private readonly string _localConfigPath = System.IO.Path.Combine(@"LMService\local\",DateTime.Now.ToString("yyyyMMddHH"));
-        private readonly string _remoteConfigPath = System.IO.Path.Combine(@"LMService\remote\", DateTime.Now.ToString("yyyyMMddHH"));
+        private readonly string _srcPath = "App" + System.IO.Path.DirectorySeparatorChar;
+        private readonly string _localConfigPath = System.IO.Path.Combine("LMService", "local",DateTime.Now.ToString("yyyyMMddHH"));
+        private readonly string _remoteConfigPath = System.IO.Path.Combine("LMService", "remote", DateTime.Now.ToString("yyyyMMddHH"));
 
         protected override string SrcPath
         {

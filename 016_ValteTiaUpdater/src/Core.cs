@@ -70,7 +70,7 @@ namespace ValteTia.Updater
             moduleName = moduleName.Replace(".xml", "");
             if (moduleName.LastIndexOf("_") > -1)
             {
-                ModuleName = moduleName.Replace("_", "\\");
+                ModuleName = moduleName.Replace("_", Path.DirectorySeparatorChar.ToString());
             }
             else
             {
@@ -87,8 +87,8 @@ namespace ValteTia.Updater
         private string _remoteSourceHost;
         private string _remoteCfgHost;
         private string _workspace;
-        private readonly string _tempDirName = @"lemon\";
-        private readonly string _downloadDirName = @"download\";
+        private readonly string _tempDirName = "lemon" + Path.DirectorySeparatorChar;
+        private readonly string _downloadDirName = "download" + Path.DirectorySeparatorChar;
         private IEnumerable<UpdateItem> _updateItems;
         private List<string> _manifestFileName=new List<string >();
         public UpdateManager(string remotePath, string localPath,string workspace, string remoteHost,string remoteCfgHost)
@@ -199,11 +199,11 @@ namespace ValteTia.Updater
         }
         private void ClearTempDir() {
             if (Directory.Exists(_tempDirName)) {
-                Directory.Delete(_tempDirName.TrimEnd('\\'), true);
+                Directory.Delete(_tempDirName.TrimEnd(Path.DirectorySeparatorChar), true);
             }
             if (Directory.Exists(_downloadDirName))
             {
-                Directory.Delete(_downloadDirName.TrimEnd('\\'), true);
+                Directory.Delete(_downloadDirName.TrimEnd(Path.DirectorySeparatorChar), true);
             }
         }
         /// <summary>
@@ -292,7 +292,7 @@ namespace ValteTia.Updater
         private string GetFullPath(string workspace, string moduleName) {
             try
             {
-                var uppers = moduleName.Split(new char[] { '\\' });
+                var uppers = moduleName.Split(new char[] { Path.DirectorySeparatorChar });
                 var upPath = "";
                 var mName = "";
                 if (uppers.Length == 1)
@@ -301,7 +301,7 @@ namespace ValteTia.Updater
                     mName = uppers[0];
                 }
                 else {
-                    upPath = Path.Combine(workspace, string.Join("\\", uppers.Take(uppers.Length - 1).ToArray()));
+                    upPath = Path.Combine(workspace, string.Join(Path.DirectorySeparatorChar.ToString(), uppers.Take(uppers.Length - 1).ToArray()));
                     mName = uppers[uppers.Length - 1];
                 }
                 return Directory.GetDirectories(upPath).Select(p => new DirectoryInfo(p))

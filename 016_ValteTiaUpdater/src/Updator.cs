@@ -20,9 +20,9 @@ namespace ValteTia.Updater
         private readonly string _signCfgHost;
         private readonly string[] _coreModules = { "Core", "Config", "Themes", "Service" };
         private readonly string[] _modules = { "Module", "Plugin" };
-        private readonly string _srcPath = Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App\\");
-        private readonly string _localConfigPath = "local\\" + DateTime.Now.ToString("yyyyMMddHH");
-        private readonly string _remoteConfigPath = "remote\\" + DateTime.Now.ToString("yyyyMMddHH");
+        private readonly string _srcPath = Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "App" + Path.DirectorySeparatorChar);
+        private readonly string _localConfigPath = "local" + Path.DirectorySeparatorChar + DateTime.Now.ToString("yyyyMMddHH");
+        private readonly string _remoteConfigPath = "remote" + Path.DirectorySeparatorChar + DateTime.Now.ToString("yyyyMMddHH");
         private List<string> _fileInfos = new List<string>();
         /// <summary>
         /// Every field set here replaces its initializer, so those defaults never survive

@@ -25,7 +25,7 @@ namespace ValteTia.Updater
             this.DirPath = dirpath; //生产目录
             this.TargetPath = targetPath;
             this.AppRootDir = appRootPath;
-            var moduleName = string.Join("|", dirpath.Replace(appRootPath, "").Split(new char[] { '\\' }));
+            var moduleName = string.Join("|", dirpath.Replace(appRootPath, "").Split(new char[] { Path.DirectorySeparatorChar }));
             moduleName = moduleName.Split('_')[0];
             this.TargetXmlName = moduleName.Replace('|','_') +".xml"; //输出文件名
             this.IgnoreFile = ignoreFile; //忽略文件 (根据开发环境需要-忽略配置文件等)

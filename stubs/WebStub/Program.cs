@@ -1,5 +1,7 @@
 // Stand-in for the accounting web service that the client calls (sign-in, user, ledgers, menu,
-// SMS codes, statistics), served on http://localhost:8780/ from the small data files in data/.
+// SMS codes, statistics, update settings, manifests and files), served on http://localhost:8780/
+// from the small data files in data/ and, for updates, from the release tree that WEBSTUB_RELEASE
+// names (a folder shaped like the installed App folder).
 // It is not the real service: SMS codes are "sent" by writing them to this program's output.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -25,12 +27,14 @@ namespace WebStub
         static readonly ConcurrentDictionary<string, JObject> _authCodes = new ConcurrentDictionary<string, JObject>();
         static readonly ConcurrentDictionary<string, (string Code, string TimeStamp, string Stamp)> _smsCodes = new ConcurrentDictionary<string, (string, string, string)>();
         static readonly List<JObject> _statistics = new List<JObject>();
+        static string _updateSettings;
 
         static void Main(string[] args)
         {
             var prefix = args.Length > 0 ? args[0] : "http://localhost:8780/";
             _dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
             _users = JArray.Parse(File.ReadAllText(Path.Combine(_dataDir, "users.json")));
+            _updateSettings = File.ReadAllText(Path.Combine(_dataDir, "update-settings.txt")).Trim();
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
@@ -57,7 +61,7 @@ namespace WebStub
                 string body;
                 using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 var form = HttpUtility.ParseQueryString(body);
-                var (status, reply) = Route(path, request, form);
+                var (status, reply) = Route(path, request, body, form);
                 Reply(ctx, status, reply);
             }
             catch (Exception ex)
@@ -67,14 +71,19 @@ namespace WebStub
             }
         }
 
-        static (int, object) Route(string path, HttpListenerRequest request, System.Collections.Specialized.NameValueCollection form)
+        static (int, object) Route(string path, HttpListenerRequest request, string body, System.Collections.Specialized.NameValueCollection form)
         {
             switch (path)
             {
                 case "/account/token": return Token(form);
                 case "/account/sms": return SendSms(form);
                 case "/account/codesignin": return CodeSignIn(form);
+                case "/update/settings":
+                    // POST replaces the settings string, so a run can switch updates off.
+                    if (request.HttpMethod == "POST") _updateSettings = body.Trim();
+                    return (200, _updateSettings);
             }
+            if (path.StartsWith("/update/")) return Update(request.Url.AbsolutePath);
             var user = BearerUser(request);
             switch (path)
             {
@@ -211,12 +220,60 @@ namespace WebStub
             }
         }
 
+        /// <summary>
+        /// The release's folder for a module path such as "Module/AccService": at each level the
+        /// highest folder whose name before '_' matches, as the installed tree is read.
+        /// </summary>
+        static string ReleaseDir(string release, IEnumerable<string> modulePath)
+        {
+            var dir = release;
+            foreach (var part in modulePath)
+            {
+                dir = Directory.GetDirectories(dir).Where(d => Path.GetFileName(d).Split('_')[0].Equals(part, StringComparison.OrdinalIgnoreCase))
+                    .OrderByDescending(d => Path.GetFileName(d)).FirstOrDefault();
+                if (dir == null) return null;
+            }
+            return dir;
+        }
+
+        /// <summary>
+        /// /update/manifests/NAME.xml: the release module's manifest as ConfiGenerator writes it;
+        /// /update/files/PATH: the file at that manifest path.
+        /// </summary>
+        static (int, object) Update(string path)
+        {
+            var release = Environment.GetEnvironmentVariable("WEBSTUB_RELEASE");
+            if (string.IsNullOrEmpty(release) || !Directory.Exists(release)) return (404, "no release");
+            release = Path.GetFullPath(release).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var parts = Uri.UnescapeDataString(path).Split('/').Skip(3).ToArray();
+            if (path.StartsWith("/update/manifests/") && parts.Length == 1)
+            {
+                var module = Path.GetFileNameWithoutExtension(parts[0]).Split('_');
+                var dir = ReleaseDir(release, module);
+                if (dir == null) return (404, "no module " + parts[0]);
+                var target = Path.Combine(Path.GetTempPath(), "webstub-manifests-" + Guid.NewGuid().ToString("n"));
+                Directory.CreateDirectory(target);
+                var ignore = module[0] == "Module" || module[0] == "Plugin" ? new[] { "cache", "LocalStorage" } : new[] { "cache", "user" };
+                var options = new ValteTia.Updater.ConfigOptions(dir, release, target, ignore);
+                new ValteTia.Updater.ConfiGenerator(options).GenerateConfig();
+                var xml = File.ReadAllBytes(Path.Combine(target, options.TargetXmlName));
+                Directory.Delete(target, true);
+                return (200, xml);
+            }
+            if (path.StartsWith("/update/files/") && parts.Length > 1)
+            {
+                var dir = ReleaseDir(release, parts.Take(parts.Length - 1));
+                var file = dir == null ? null : Path.Combine(dir, parts.Last());
+                return file != null && File.Exists(file) ? (200, File.ReadAllBytes(file)) : (404, "no file");
+            }
+            return (404, "not found");
+        }
+
         static void Reply(HttpListenerContext ctx, int status, object reply)
         {
-            var text = reply as string ?? JsonConvert.SerializeObject(reply);
-            var bytes = Encoding.UTF8.GetBytes(text);
+            var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? JsonConvert.SerializeObject(reply));
             ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = reply is string ? "text/plain; charset=utf-8" : "application/json; charset=utf-8";
+            ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : reply is string ? "text/plain; charset=utf-8" : "application/json; charset=utf-8";
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
         }
