@@ -15,7 +15,10 @@ PARTS=(
   012_LemonNewsStarter/Lemon.News.Starter.csproj
   013_LemonStatistic/Lemon.Statistic.csproj
   014_ValteTiaShareServiceImpl/ValteTia.ShareService.Impl.csproj
+  015_ValteTiaStartupCore/ValteTia.Startup.Core.csproj
   016_ValteTiaUpdater/ValteTia.Updater.csproj
+  Themes/Lemon.Core.Client.Themes.csproj
+  Shell/Lemon.Client.csproj
   LMService/LMService.csproj
   examples/Services/ServicesExample.csproj
   stubs/WebStub/WebStub.csproj
@@ -31,6 +34,8 @@ lay() {
   for f in "$@"; do cp -r "$bin/$f" "$dest/"; done
 }
 rm -rf out
+# The shell with the start-up core, its settings and the assemblies both load from App.
+mkdir -p out/App && cp Shell/bin/Debug/net48/*.{exe,dll,config} out/App/
 SHARED=(CommandFlag.dll Lemon.Core.Client.dll Newtonsoft.Json.dll System.Reactive.dll
   System.Runtime.CompilerServices.Unsafe.dll System.Threading.Tasks.Extensions.dll)
 lay App examples/Services "${SHARED[@]}" ServicesExample.exe ServicesExample.exe.config
@@ -39,7 +44,9 @@ lay App/Config_1 008_ValteTiaConfig ValteTia.Config.dll
 cp -r 008_ValteTiaConfig/server out/App/Config_1/
 lay App/Module/AccService_1 004_LemonAccServiceImpl Lemon.Acc.Service.Impl.dll Lemon.Acc.Metadata.dll
 lay App/Module/AccountService_1 007_LemonAccountServiceImpl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
-mkdir -p out/App/Themes_1 out/App/Plugin
+lay App/Themes_1 Themes Lemon.Core.Client.Themes.dll
+lay App/Plugin/NewsStarter_1 012_LemonNewsStarter Lemon.News.Starter.dll
+lay App/Plugin/Statistic_1 013_LemonStatistic Lemon.Statistic.dll
 lay App/Service_1 014_ValteTiaShareServiceImpl "${SHARED[@]:1}" ValteTia.ShareService.Impl.dll ValteTia.ShareService.Impl.dll.config ValteTia.Updater.dll websocket-sharp.dll
 lay LMService LMService LMService.exe LMService.exe.config
 echo "built: out/"

@@ -3,6 +3,7 @@ using Lemon.Core.Client.Logger;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
+using ILogger = Lemon.Core.Client.Logger.ILogger;
 
 namespace ValteTia.Startup.Core.Logger
 {
