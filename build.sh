@@ -11,7 +11,9 @@ PARTS=(
   006_LemonAccountService/Lemon.Account.Service.csproj
   007_LemonAccountServiceImpl/Lemon.Account.Service.Impl.csproj
   008_ValteTiaConfig/ValteTia.Config.csproj
+  009_LemonCoreClientBrowser/Lemon.Core.Client.Browser.csproj
   010_LemonCoreClient/Lemon.Core.Client.csproj
+  011_LemonNews/Lemon.News.csproj
   012_LemonNewsStarter/Lemon.News.Starter.csproj
   013_LemonStatistic/Lemon.Statistic.csproj
   014_ValteTiaShareServiceImpl/ValteTia.ShareService.Impl.csproj
@@ -46,7 +48,12 @@ lay App/Module/AccService_1 004_LemonAccServiceImpl Lemon.Acc.Service.Impl.dll L
 lay App/Module/AccountService_1 007_LemonAccountServiceImpl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
 lay App/Themes_1 Themes Lemon.Core.Client.Themes.dll
 lay App/Plugin/NewsStarter_1 012_LemonNewsStarter Lemon.News.Starter.dll
+lay App/Plugin/NewsStarter_1 011_LemonNews Lemon.News.exe Lemon.News.exe.config Lemon.Core.Client.Browser.dll
 lay App/Plugin/Statistic_1 013_LemonStatistic Lemon.Statistic.dll
 lay App/Service_1 014_ValteTiaShareServiceImpl "${SHARED[@]:1}" ValteTia.ShareService.Impl.dll ValteTia.ShareService.Impl.dll.config ValteTia.Updater.dll websocket-sharp.dll
 lay LMService LMService LMService.exe LMService.exe.config
+# The browser engine stand-in, loaded by library name in place of node.dll and user32.
+mkdir -p out/stubs
+gcc -shared -fPIC -O2 -Wall -o out/stubs/libnode.so stubs/blink/engine.c -lpthread
+cp out/stubs/libnode.so out/stubs/libuser32.so
 echo "built: out/"

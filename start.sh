@@ -13,11 +13,17 @@ case "$name" in
     make_release && start_web reuse || exit 1
     export MONO_EVENTLOG_TYPE="local:$PWD/.run/eventlog"
     (cd out/LMService && mono LMService.exe "$@") ;;
+  news)
+    # Lemon.News under Xvfb; the engine logs its calls to .run/engine.log, and a line such as
+    # "open URL" or "call closeWindow" appended to .run/engine.control acts as the page would.
+    start_web reuse || exit 1
+    news_env
+    (cd out/App/Plugin/NewsStarter_1 && xvfb-run -a mono Lemon.News.exe "$@") ;;
   services)
     start_web reuse
     (cd out/App && mono ServicesExample.exe "$@") ;;
   *)
     echo "usage: ./start.sh NAME [ARGS...]"
-    echo "NAME: web (the web stand-in, in the foreground), service, services"
+    echo "NAME: web (the web stand-in, in the foreground), service, services, news"
     exit 2 ;;
 esac

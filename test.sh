@@ -8,6 +8,7 @@ dotnet build tests/Tests.csproj -nologo -v q -clp:NoSummary >/dev/null || { dotn
 
 source stubs/run.sh
 start_web || { echo "0 passed, 1 failed"; exit 1; }
+news_env
 
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -xml .run-results.xml | tee .run-log.txt

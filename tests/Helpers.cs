@@ -13,6 +13,14 @@ using Xunit;
 
 namespace Tests
 {
+    public static class Repo
+    {
+        /// <summary>
+        /// The checkout's folder; the tests run from tests/bin/Debug/net48.
+        /// </summary>
+        public static string Root { get; } = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+    }
+
     public class TestLogger : ILogger
     {
         public List<string> Lines { get; } = new List<string>();

@@ -69,7 +69,7 @@ namespace Tests
         [Fact]
         public void InstallTreeComposesCoreConfigModulesAndPlugins()
         {
-            var app = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "out", "App"));
+            var app = Path.Combine(Repo.Root, "out", "App");
             // Not unloaded: under Mono, unloading it disturbs the assemblies the main domain loaded.
             var domain = AppDomain.CreateDomain("client", null, new AppDomainSetup { ApplicationBase = app });
             var facts = ((InstallTreeProbe)domain.CreateInstanceFromAndUnwrap(typeof(InstallTreeProbe).Assembly.Location, typeof(InstallTreeProbe).FullName)).Compose();

@@ -49,8 +49,8 @@ namespace Lemon.Core.Client.Browser
             _currentBWindow = BlinkBrowserPInvoke.wkeCreateWebWindow(
                 wkeWindowType.WKE_WINDOW_TYPE_TRANSPARENT,
                 _options.HostWinHandle,
-                _options.WindowRect.Top,
                 _options.WindowRect.Left,
+                _options.WindowRect.Top,
                 _options.WindowRect.Width,
                 _options.WindowRect.Height);
 

@@ -1,5 +1,5 @@
 // Stand-in for the accounting web service that the client calls (sign-in, user, ledgers, menu,
-// SMS codes, statistics, update settings, manifests and files), served on http://localhost:8780/
+// SMS codes, statistics, the news switch and page, update settings, manifests and files), served on http://localhost:8780/
 // from the small data files in data/ and, for updates, from the release tree that WEBSTUB_RELEASE
 // names (a folder shaped like the installed App folder).
 // It is not the real service: SMS codes are "sent" by writing them to this program's output.
@@ -28,6 +28,7 @@ namespace WebStub
         static readonly ConcurrentDictionary<string, (string Code, string TimeStamp, string Stamp)> _smsCodes = new ConcurrentDictionary<string, (string, string, string)>();
         static readonly List<JObject> _statistics = new List<JObject>();
         static string _updateSettings;
+        static string _newsSwitch = "1";
 
         static void Main(string[] args)
         {
@@ -78,6 +79,12 @@ namespace WebStub
                 case "/account/token": return Token(form);
                 case "/account/sms": return SendSms(form);
                 case "/account/codesignin": return CodeSignIn(form);
+                case "/news/switch":
+                    // POST replaces the reply; one holding "0" past its first character keeps the news closed.
+                    if (request.HttpMethod == "POST") _newsSwitch = body.Trim();
+                    return (200, _newsSwitch);
+                case "/news/page":
+                    return (200, File.ReadAllText(Path.Combine(_dataDir, "news.html")));
                 case "/update/settings":
                     // POST replaces the settings string, so a run can switch updates off.
                     if (request.HttpMethod == "POST") _updateSettings = body.Trim();
