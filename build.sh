@@ -8,6 +8,7 @@ PARTS=(
   001_CommandFlag/CommandFlag.csproj
   003_LemonAccMetadata/Lemon.Acc.Metadata.csproj
   004_LemonAccServiceImpl/Lemon.Acc.Service.Impl.csproj
+  005_LemonAccUI/Lemon.Acc.UI.csproj
   006_LemonAccountService/Lemon.Account.Service.csproj
   007_LemonAccountServiceImpl/Lemon.Account.Service.Impl.csproj
   008_ValteTiaConfig/ValteTia.Config.csproj
@@ -45,6 +46,8 @@ lay App/Core_1 010_LemonCoreClient Lemon.Core.Client.dll
 lay App/Config_1 008_ValteTiaConfig ValteTia.Config.dll
 cp -r 008_ValteTiaConfig/server out/App/Config_1/
 lay App/Module/AccService_1 004_LemonAccServiceImpl Lemon.Acc.Service.Impl.dll Lemon.Acc.Metadata.dll
+lay App/Module/AccUI_1 005_LemonAccUI Lemon.Acc.UI.dll GalaSoft.MvvmLight.dll GalaSoft.MvvmLight.Extras.dll \
+  GalaSoft.MvvmLight.Platform.dll CommonServiceLocator.dll System.Windows.Interactivity.dll
 lay App/Module/AccountService_1 007_LemonAccountServiceImpl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
 lay App/Themes_1 Themes Lemon.Core.Client.Themes.dll
 lay App/Plugin/NewsStarter_1 012_LemonNewsStarter Lemon.News.Starter.dll

@@ -41,7 +41,8 @@ namespace Tests
             }
             foreach (var root in new[] { "Module", "Plugin" })
             {
-                foreach (var module in Directory.GetDirectories(Path.Combine(app, root)).GroupBy(d => Path.GetFileName(d).Split('_')[0]))
+                // The ledger window module (AccUI) is WPF, which Mono cannot load.
+                foreach (var module in Directory.GetDirectories(Path.Combine(app, root)).GroupBy(d => Path.GetFileName(d).Split('_')[0]).Where(g => g.Key != "AccUI"))
                 {
                     builder.UseCatalog(new DirectoryCatalog(Highest(module)));
                 }
@@ -64,13 +65,16 @@ namespace Tests
         }
     }
 
-    public class StartupTests
+    /// <summary>
+    /// Runs in an xunit run of its own (test.sh): Mono does not keep application domains apart, so
+    /// the probe's domain would disturb the assemblies other tests loaded.
+    /// </summary>
+    public class InstallTreeTests
     {
         [Fact]
         public void InstallTreeComposesCoreConfigModulesAndPlugins()
         {
             var app = Path.Combine(Repo.Root, "out", "App");
-            // Not unloaded: under Mono, unloading it disturbs the assemblies the main domain loaded.
             var domain = AppDomain.CreateDomain("client", null, new AppDomainSetup { ApplicationBase = app });
             var facts = ((InstallTreeProbe)domain.CreateInstanceFromAndUnwrap(typeof(InstallTreeProbe).Assembly.Location, typeof(InstallTreeProbe).FullName)).Compose();
             Assert.Contains("startUri=start://acc", facts);
@@ -83,8 +87,13 @@ namespace Tests
             Assert.Contains("statistic=StatisticReporter", facts);
             Assert.Contains("bootstrap=NewsClient:2000", facts);
             Assert.Contains("bootstrap=StatisticStarter:2000", facts);
+            Assert.True(File.Exists(Path.Combine(app, "Module", "AccUI_1", "Lemon.Acc.UI.dll")));
         }
 
+    }
+
+    public class StartupTests
+    {
         [Fact]
         public void AppStateServiceLinesOnAndHearsTheHub()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
@@ -8,6 +9,7 @@ namespace Lemon.Acc.UI.ViewModel
     /// Turns each named action into a JsParamsModel message whose Type is the method name, so
     /// handlers can switch on that string.
     /// </summary>
+    [ComVisible(true)]
     public class JsFuntionsModel
     {
         /// <summary>

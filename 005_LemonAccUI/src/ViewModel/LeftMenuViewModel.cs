@@ -5,6 +5,7 @@ using Lemon.Acc.Service;
 using Lemon.Core.Client.Configure;
 using Lemon.Core.Client.Container;
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -20,9 +21,22 @@ namespace Lemon.Acc.UI.ViewModel
         public ICommand ClickCmd { get; set; }
         public LMMenu RootMenuItem { get; private set; }
 
+        private StackPanel _menuContent;
+
         public LeftMenuViewModel()
         {
             _menuService = LMContainer.Instance.Resolve<IMenuService>();
+        }
+
+        /// <summary>
+        /// Loads the menu (fetched again when reload is set) and builds its buttons into the
+        /// window's menu panel, which later loads reuse.
+        /// </summary>
+        public async Task LoadMenu(StackPanel menuContent = null, bool reload = false)
+        {
+            _menuContent = menuContent ?? _menuContent;
+            RootMenuItem = reload ? await _menuService.LoadMenuAsync() : await _menuService.GetMenuAsync();
+            CreateMenuItem(RootMenuItem, _menuContent);
         }
         /// <summary>
         /// Rebuilds the panel from scratch, with one button for each child of lmitem. A child that

@@ -142,6 +142,43 @@ namespace Lemon.Acc.UI.ViewModel
             });
             AccNotifyIcon = new AccNotifyIcon(_messager);
             _messager.Subscribe(OnMessage);
+            JsFuntionsModel.Instance.Subscribe(OnJsMessage);
+        }
+
+        /// <summary>
+        /// What the pages' script asks through JsFuntionsModel; Params is an anonymous object of
+        /// this assembly, read by name.
+        /// </summary>
+        async void OnJsMessage(JsParamsModel message)
+        {
+            dynamic p = message.Params;
+            switch (message.Type)
+            {
+                case "createNewTab":
+                    ContentViewModel.CreateNewTab(new LMMenuItem { FunctionName = p.title, Url = p.url });
+                    break;
+                case "closeTab":
+                    ContentViewModel.CloseTab(p.url);
+                    break;
+                case "loadTopAccounstInfo":
+                    AccountSetBarViewModel.LoadAccountSetInfo();
+                    break;
+                case "loadTopUserInfo":
+                    TopUserViewModel.LoadUser();
+                    break;
+                case "openWindow":
+                    LMContainer.Instance.Resolve<Lemon.Core.Client.Http.IBrowser>().OpenWindow(p.url);
+                    break;
+                case "setSelectedAccount":
+                    if (await AccountSetBarViewModel.AccountSetSwitching(p.GasID))
+                    {
+                        AccountSetBarViewModel.LoadAccountSetInfo();
+                    }
+                    break;
+                case "loadMenu":
+                    await MenuViewModel.LoadMenu(reload: true);
+                    break;
+            }
         }
 
         /// <summary>

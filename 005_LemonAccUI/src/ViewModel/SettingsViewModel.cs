@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight;
-using Lemon.Acc.UI.Properties;
 using Lemon.Core.Client.Configure;
 using Lemon.Core.Client.Container;
 using System;

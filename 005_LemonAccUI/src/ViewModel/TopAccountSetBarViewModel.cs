@@ -75,6 +75,14 @@ namespace Lemon.Acc.UI.ViewModel
             return ok;
         }
 
+        /// <summary>
+        /// Loads the user's ledgers into the bar.
+        /// </summary>
+        public async void LoadAccountSetInfo()
+        {
+            OnAccountSetListLoaded(await _accountSetService.GetUserAllAccountSetsAsync());
+        }
+
         void OnAccountSetListLoaded(LMAccountSetList ast)
         {
             // Cleared first so the list is rebuilt from this result, not added to it.
