@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 # Parts that build today; README's status line says which wait for missing types.
 PARTS=(
   001_CommandFlag/CommandFlag.csproj
+  002_LemonAccAccountSetImporter/Lemon.Acc.AccountSetImporter.csproj
   003_LemonAccMetadata/Lemon.Acc.Metadata.csproj
   004_LemonAccServiceImpl/Lemon.Acc.Service.Impl.csproj
   005_LemonAccUI/Lemon.Acc.UI.csproj
@@ -24,6 +25,7 @@ PARTS=(
   Shell/Lemon.Client.csproj
   LMService/LMService.csproj
   examples/Services/ServicesExample.csproj
+  examples/Importer/ImporterExample.csproj
   stubs/WebStub/WebStub.csproj
 )
 for p in "${PARTS[@]}"; do

@@ -19,11 +19,17 @@ case "$name" in
     start_web reuse || exit 1
     news_env
     (cd out/App/Plugin/NewsStarter_1 && xvfb-run -a mono Lemon.News.exe "$@") ;;
+  importer)
+    # e.g. ./start.sh importer "/program=KisJZW/server=127.0.0.1,14330/user=sa/password=Lemon#2026"
+    start_sql reuse || exit 1
+    mono examples/Importer/bin/Debug/net48/ImporterExample.exe "$@" ;;
+  sqlserver)
+    SQLSTUB_DIR="$PWD/.run" python3 stubs/SqlServer/tds_server.py ;;
   services)
     start_web reuse
     (cd out/App && mono ServicesExample.exe "$@") ;;
   *)
     echo "usage: ./start.sh NAME [ARGS...]"
-    echo "NAME: web (the web stand-in, in the foreground), service, services, news"
+    echo "NAME: web, sqlserver (stand-ins, in the foreground), service, services, news, importer"
     exit 2 ;;
 esac

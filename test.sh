@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 dotnet build tests/Tests.csproj -nologo -v q -clp:NoSummary >/dev/null || { dotnet build tests/Tests.csproj -nologo -v q; echo "0 passed, 1 failed"; exit 1; }
 
 source stubs/run.sh
-start_web || { echo "0 passed, 1 failed"; exit 1; }
+start_web && start_sql || { echo "0 passed, 1 failed"; exit 1; }
 news_env
 
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

@@ -34,3 +34,11 @@ news_env() {
   export WKE_STUB_LOG="${WKE_STUB_LOG:-$PWD/.run/engine.log}" WKE_STUB_CONTROL="${WKE_STUB_CONTROL:-$PWD/.run/engine.control}"
   export XDG_OPEN_LOG="${XDG_OPEN_LOG:-$PWD/.run/xdg-open.log}"
 }
+# The SQL Server stand-in on 127.0.0.1,14330 (users sa / Lemon#2026 and reader / read0nly); it logs
+# each statement to .run/sqlserver.log.
+start_sql() {
+  [ "${1:-}" = reuse ] && port_open 14330 && return 0
+  SQLSTUB_DIR="$PWD/.run" python3 stubs/SqlServer/tds_server.py >"$PWD/.run/sqlserver.log" 2>&1 &
+  STUB_PIDS+=($!)
+  wait_port 14330
+}

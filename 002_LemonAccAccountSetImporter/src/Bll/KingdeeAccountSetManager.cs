@@ -1,7 +1,6 @@
 using Lemon.Acc.AccountSetImporter.Bll;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using Lemon.Acc.AccountSetImporter.Views;
 using System.Windows;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,4 +1,3 @@
-using Lemon.Acc.AccountSetImporter.Bll.DbProvider;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -770,7 +769,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
                 if (length - asubCodes[i].Length > 0)
                 {
-                    for (int j = 0; j < length - asubCodes[i].Length; j++)
+                    for (int j = 0, pad = length - asubCodes[i].Length; j < pad; j++)
                     {
                         asubCodes[i] = "0" + asubCodes[i];
                     }
