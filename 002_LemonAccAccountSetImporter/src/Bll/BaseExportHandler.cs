@@ -33,6 +33,8 @@ namespace Lemon.Acc.AccountSetImporter.Bll
         {
             _sqlHelperProvider = sqlHelperProvider;
             var package = new Dictionary<string, object>();
+            // The ErrorType a failing step is reported under: the ledger's own settings have none,
+            // currencies belong to the subject import and periods to the voucher import.
             var step = ErrorType.Unknow;
             try
             {
