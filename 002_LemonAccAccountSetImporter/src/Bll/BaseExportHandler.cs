@@ -77,7 +77,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             {
                 foreach (var part in package)
                 {
-                    zip.AddEntry(part.Key + ".json", JsonConvert.SerializeObject(part.Value), Encoding.UTF8);
+                    zip.AddEntry(part.Key + ".json", JsonConvert.SerializeObject(part.Value), new UTF8Encoding(false));
                 }
                 zip.Save(file);
             }
