@@ -3,7 +3,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-# Parts that build today; README's status line says which wait for missing types.
+# Every part, the programs, the examples and the stand-ins.
 PARTS=(
   001_CommandFlag/CommandFlag.csproj
   002_LemonAccAccountSetImporter/Lemon.Acc.AccountSetImporter.csproj
