@@ -1,36 +1,10 @@
 #!/usr/bin/env bash
-# Builds every part that compiles, then lays out the install tree of shared/DESIGN.md in out/.
+# Builds every part, then lays out the install tree of shared/DESIGN.md in out/.
 set -euo pipefail
 cd "$(dirname "$0")"
 
-# Every part, the programs, the examples and the stand-ins.
-PARTS=(
-  001_CommandFlag/CommandFlag.csproj
-  002_LemonAccAccountSetImporter/Lemon.Acc.AccountSetImporter.csproj
-  003_LemonAccMetadata/Lemon.Acc.Metadata.csproj
-  004_LemonAccServiceImpl/Lemon.Acc.Service.Impl.csproj
-  005_LemonAccUI/Lemon.Acc.UI.csproj
-  006_LemonAccountService/Lemon.Account.Service.csproj
-  007_LemonAccountServiceImpl/Lemon.Account.Service.Impl.csproj
-  008_ValteTiaConfig/ValteTia.Config.csproj
-  009_LemonCoreClientBrowser/Lemon.Core.Client.Browser.csproj
-  010_LemonCoreClient/Lemon.Core.Client.csproj
-  011_LemonNews/Lemon.News.csproj
-  012_LemonNewsStarter/Lemon.News.Starter.csproj
-  013_LemonStatistic/Lemon.Statistic.csproj
-  014_ValteTiaShareServiceImpl/ValteTia.ShareService.Impl.csproj
-  015_ValteTiaStartupCore/ValteTia.Startup.Core.csproj
-  016_ValteTiaUpdater/ValteTia.Updater.csproj
-  Themes/Lemon.Core.Client.Themes.csproj
-  Shell/Lemon.Client.csproj
-  LMService/LMService.csproj
-  examples/Services/ServicesExample.csproj
-  examples/Importer/ImporterExample.csproj
-  stubs/WebStub/WebStub.csproj
-)
-for p in "${PARTS[@]}"; do
-  log=$(dotnet build "$p" -nologo -v q 2>&1) || { echo "$log"; exit 1; }
-done
+# The solution lists every part, the programs, the examples, the stand-ins and the tests.
+log=$(dotnet build LemonClient.slnx -nologo -v q 2>&1) || { echo "$log"; exit 1; }
 
 # lay DEST PART FILE...: copies the named files of a built part into out/DEST.
 lay() {
