@@ -42,7 +42,7 @@ def log(line):
 
 
 def build_databases(folder):
-    target = os.path.join(os.environ.get("SQLSTUB_DIR", "/tmp"), "sqlstub-%d" % os.getpid())
+    target = os.path.join(os.environ.get("SQLSTUB_DIR", "/tmp"), "sqlstub-%d" % PORT)
     os.makedirs(target, exist_ok=True)
     for script in sorted(os.listdir(folder)):
         if not script.endswith(".sql"):
