@@ -3,8 +3,7 @@
 # Last line: "N passed, M failed".
 set -uo pipefail
 cd "$(dirname "$0")"
-./build.sh >/dev/null || { echo "build failed"; echo "0 passed, 1 failed"; exit 1; }
-dotnet build tests/Tests.csproj -nologo -v q -clp:NoSummary >/dev/null || { dotnet build tests/Tests.csproj -nologo -v q; echo "0 passed, 1 failed"; exit 1; }
+./build.sh || { echo "0 passed, 1 failed"; exit 1; }
 
 source stubs/run.sh
 start_web && start_sql || { echo "0 passed, 1 failed"; exit 1; }
