@@ -9,7 +9,6 @@ using Lemon.Core.Client.User;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -32,12 +31,7 @@ namespace Tests
 
         public CoreClientTests()
         {
-            var builder = new LMContainerBuilder();
-            builder.UseLogger(_logger);
-            builder.UseCatalog(new AssemblyCatalog(typeof(JsonHttpClient).Assembly));
-            builder.UseCatalog(new AssemblyCatalog(typeof(ServerConfigure).Assembly));
-            builder.UseCatalog(new TypeCatalog(typeof(ProbeBootstrap)));
-            builder.Build();
+            Client.Compose(_logger, typeof(ProbeBootstrap));
         }
 
         [Fact]

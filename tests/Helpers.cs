@@ -1,11 +1,16 @@
+using Lemon.Core.Client.Container;
+using Lemon.Core.Client.Impl;
 using Lemon.Core.Client.Logger;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using ValteTia.Config;
 using Xunit;
 
 // The client keeps process-wide state (LMContainer.Instance, ClientEnvironment), so tests run one at a time.
@@ -19,6 +24,24 @@ namespace Tests
         /// The checkout's folder; the tests run from tests/bin/Debug/net48.
         /// </summary>
         public static string Root { get; } = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+    }
+
+    public static class Client
+    {
+        /// <summary>
+        /// Builds LMContainer from the framework's core and config assemblies and the assemblies of
+        /// the given parts, as the client composes its Core, config and module folders.
+        /// </summary>
+        public static void Compose(ILogger logger, params Type[] parts)
+        {
+            var builder = new LMContainerBuilder();
+            builder.UseLogger(logger);
+            foreach (var part in new[] { typeof(JsonHttpClient), typeof(ServerConfigure) }.Concat(parts))
+            {
+                builder.UseCatalog(new AssemblyCatalog(part.Assembly));
+            }
+            builder.Build();
+        }
     }
 
     public class TestLogger : ILogger

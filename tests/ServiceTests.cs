@@ -5,16 +5,13 @@ using Lemon.Account.Service;
 using Lemon.Account.Service.Impl;
 using Lemon.Core.Client;
 using Lemon.Core.Client.Container;
-using Lemon.Core.Client.Impl;
 using Lemon.Core.Client.Sms;
 using Lemon.Core.Client.User;
 using System;
-using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using ValteTia.Config;
 using Xunit;
 
 namespace Tests
@@ -30,13 +27,7 @@ namespace Tests
         public ServiceTests()
         {
             ClientEnvironment.ConfigPath = "server";
-            var builder = new LMContainerBuilder();
-            builder.UseLogger(new TestLogger());
-            builder.UseCatalog(new AssemblyCatalog(typeof(JsonHttpClient).Assembly));
-            builder.UseCatalog(new AssemblyCatalog(typeof(ServerConfigure).Assembly));
-            builder.UseCatalog(new AssemblyCatalog(typeof(AccountSetService).Assembly));
-            builder.UseCatalog(new AssemblyCatalog(typeof(SignInManager).Assembly));
-            builder.Build();
+            Client.Compose(new TestLogger(), typeof(AccountSetService), typeof(SignInManager));
             _container = LMContainer.Instance;
         }
 

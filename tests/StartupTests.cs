@@ -140,12 +140,7 @@ namespace Tests
         public void StartedEventPostsOneStatisticRecord()
         {
             ClientEnvironment.ConfigPath = "server";
-            var builder = new LMContainerBuilder();
-            builder.UseLogger(new TestLogger());
-            builder.UseCatalog(new AssemblyCatalog(typeof(Lemon.Core.Client.Impl.JsonHttpClient).Assembly));
-            builder.UseCatalog(new AssemblyCatalog(typeof(ValteTia.Config.ServerConfigure).Assembly));
-            builder.UseCatalog(new AssemblyCatalog(typeof(StatisticStarter).Assembly));
-            builder.Build();
+            Client.Compose(new TestLogger(), typeof(StatisticStarter));
             var device = Guid.NewGuid().ToString("n");
             ClientEnvironment.Set(new DeviceInfo { DeviceId = device, OS = "1040" });
 
