@@ -27,12 +27,10 @@ make_release() {
   rm -rf .run/release/App/Module/AccService_* && mkdir -p .run/release/App/Module/AccService_2
   cp 004_LemonAccServiceImpl/bin/Release/net48/Lemon.Acc.{Service.Impl.dll,Service.Impl.xml,Metadata.dll} .run/release/App/Module/AccService_2/
 }
-# What Lemon.News needs: the engine stand-in (out/stubs), the xdg-open stand-in (stubs/bin) and
-# the files they write and read in .run/.
+# What Lemon.News needs: the engine stand-in (out/stubs) and the files it writes and reads in .run/.
 news_env() {
-  export LD_LIBRARY_PATH="$PWD/out/stubs${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" PATH="$PWD/stubs/bin:$PATH"
+  export LD_LIBRARY_PATH="$PWD/out/stubs${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
   export WKE_STUB_LOG="${WKE_STUB_LOG:-$PWD/.run/engine.log}" WKE_STUB_CONTROL="${WKE_STUB_CONTROL:-$PWD/.run/engine.control}"
-  export XDG_OPEN_LOG="${XDG_OPEN_LOG:-$PWD/.run/xdg-open.log}"
 }
 # The SQL Server stand-in on 127.0.0.1,14330 (users sa / Lemon#2026 and reader / read0nly); it logs
 # each statement to .run/sqlserver.log.

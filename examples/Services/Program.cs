@@ -1,5 +1,6 @@
 // Example: the sign-in, user and ledger services composed from the install tree (out/App) as
-// StartupClient composes them, called as the client's sign-in part would call them.
+// StartupClient composes them, called as the client's sign-in part would call them. The ledger window
+// module (Module/AccUI_*) is left out: it is WPF, which Mono cannot load.
 using CommandFlag;
 using Lemon.Acc.Metadata;
 using Lemon.Acc.Service;
@@ -34,7 +35,9 @@ namespace ServicesExample
         {
             // Modules reference each other's assemblies, which only their catalogs have loaded.
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) => AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.FullName == e.Name);
-            if (!Flag.TryParse(string.Join(" ", args), out var flag))
+            // Without /sms, the mobile must be a number.
+            if (!Flag.TryParse(string.Join(" ", args), out var flag)
+                || !flag.Exsit("sms") && !(flag.TryGet<string>("mobile", out var mobile) && long.TryParse(mobile, out _)))
             {
                 Console.WriteLine(Usage);
                 return 2;
@@ -57,7 +60,7 @@ namespace ServicesExample
             builder.UseLogger(new ConsoleLogger());
             builder.UseCatalog(new DirectoryCatalog(Highest(app, "Core")));
             builder.UseCatalog(new DirectoryCatalog(Highest(app, "config")));
-            foreach (var module in Directory.GetDirectories(Path.Combine(app, "Module")).GroupBy(d => Path.GetFileName(d).Split('_')[0]))
+            foreach (var module in Directory.GetDirectories(Path.Combine(app, "Module")).GroupBy(d => Path.GetFileName(d).Split('_')[0]).Where(g => g.Key != "AccUI"))
             {
                 builder.UseCatalog(new DirectoryCatalog(module.OrderByDescending(d => Path.GetFileName(d)).First()));
             }
@@ -74,11 +77,7 @@ namespace ServicesExample
                 return sent;
             }
 
-            if (!flag.TryGet<string>("mobile", out var mobile))
-            {
-                Console.WriteLine(Usage);
-                return false;
-            }
+            flag.TryGet<string>("mobile", out var mobile);
             var signIn = container.Resolve<ISignInManager>();
             (LoginStatus status, Token token) result;
             if (flag.TryGet<string>("password", out var password))
