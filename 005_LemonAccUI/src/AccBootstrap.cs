@@ -1,4 +1,6 @@
+using Lemon.Core.Client;
 using Lemon.Core.Client.Bootstrap;
+using Lemon.Core.Client.User;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -9,8 +11,8 @@ using System.Windows;
 namespace Lemon.Acc.UI
 {
     /// <summary>
-    /// Opens the ledger main window on the start event, and brings it forward when the hub asks
-    /// the running client to show itself.
+    /// Opens the ledger main window on the start event (the sign-in window first while nobody is
+    /// signed in), and brings it forward when the hub asks the running client to show itself.
     /// </summary>
     [Export(typeof(IBootstrap))]
     [ExportMetadata("Order", 1000)]
@@ -21,7 +23,13 @@ namespace Lemon.Acc.UI
         {
             bus.ObserveOnDispatcher().Subscribe((AppLifeEventBusUri m) =>
             {
-                if (m == "Start://Acc" || m == "Show://Acc")
+                if (m == "Start://Acc" && ClientEnvironment.Get<UserContext>() == null)
+                {
+                    var signIn = Application.Current.Windows.OfType<SignInWindow>().FirstOrDefault() ?? new SignInWindow();
+                    signIn.Show();
+                    signIn.Activate();
+                }
+                else if (m == "Start://Acc" || m == "Show://Acc")
                 {
                     var window = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault() ?? new MainWindow();
                     window.Show();

@@ -21,11 +21,13 @@ namespace Lemon.Acc.UI
             _notifyIcon = new NotifyIcon
             {
                 Icon = SystemIcons.Application,
-                Text = "柠檬云财务",
+                Text = "Lemon.Acc",
                 ContextMenuStrip = menu,
                 Visible = true
             };
             _notifyIcon.DoubleClick += (s, e) => messager.OnNext("show");
+            // Disposed on exit so the icon does not stay in the tray.
+            System.Windows.Application.Current.Exit += (s, e) => _notifyIcon.Dispose();
         }
     }
 }
