@@ -25,18 +25,24 @@ namespace Lemon.Acc.UI
             {
                 if (m == "Start://Acc" && ClientEnvironment.Get<UserContext>() == null)
                 {
-                    var signIn = Application.Current.Windows.OfType<SignInWindow>().FirstOrDefault() ?? new SignInWindow();
-                    signIn.Show();
-                    signIn.Activate();
+                    ShowWindow<SignInWindow>();
                 }
                 else if (m == "Start://Acc" || m == "Show://Acc")
                 {
-                    var window = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault() ?? new MainWindow();
-                    window.Show();
-                    window.Activate();
+                    ShowWindow<MainWindow>();
                 }
             });
             return Task.FromResult(0);
+        }
+
+        /// <summary>
+        /// Shows the open window of type T, or a new one, and brings it to the front.
+        /// </summary>
+        internal static void ShowWindow<T>() where T : Window, new()
+        {
+            var window = Application.Current.Windows.OfType<T>().FirstOrDefault() ?? new T();
+            window.Show();
+            window.Activate();
         }
     }
 }

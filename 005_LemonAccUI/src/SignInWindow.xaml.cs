@@ -38,9 +38,7 @@ namespace Lemon.Acc.UI
             await LMContainer.Instance.Resolve<IUserManager>().RefreshUserAsync();
             ClientEnvironment.Set(await LMContainer.Instance.Resolve<IAccountSetService>().InitUserAccountSet());
             // MainWindow opens before this one closes, so the application never runs out of windows.
-            var window = new MainWindow();
-            window.Show();
-            window.Activate();
+            AccBootstrap.ShowWindow<MainWindow>();
             Close();
         }
     }
