@@ -11,8 +11,8 @@ using System.Windows;
 namespace Lemon.Acc.UI
 {
     /// <summary>
-    /// Opens the ledger main window on the start event (the sign-in window first while nobody is
-    /// signed in), and brings it forward when the hub asks the running client to show itself.
+    /// Opens the ledger main window on the start or show event (the sign-in window instead while
+    /// nobody is signed in), and brings it forward when the hub asks the running client to show itself.
     /// </summary>
     [Export(typeof(IBootstrap))]
     [ExportMetadata("Order", 1000)]
@@ -23,7 +23,7 @@ namespace Lemon.Acc.UI
         {
             bus.ObserveOnDispatcher().Subscribe((AppLifeEventBusUri m) =>
             {
-                if (m == "Start://Acc" && ClientEnvironment.Get<UserContext>() == null)
+                if ((m == "Start://Acc" || m == "Show://Acc") && ClientEnvironment.Get<UserContext>() == null)
                 {
                     ShowWindow<SignInWindow>();
                 }
