@@ -23,13 +23,16 @@ namespace Lemon.Acc.UI
         {
             bus.ObserveOnDispatcher().Subscribe((AppLifeEventBusUri m) =>
             {
-                if ((m == "Start://Acc" || m == "Show://Acc") && ClientEnvironment.Get<UserContext>() == null)
+                if (m == "Start://Acc" || m == "Show://Acc")
                 {
-                    ShowWindow<SignInWindow>();
-                }
-                else if (m == "Start://Acc" || m == "Show://Acc")
-                {
-                    ShowWindow<MainWindow>();
+                    if (ClientEnvironment.Get<UserContext>() == null)
+                    {
+                        ShowWindow<SignInWindow>();
+                    }
+                    else
+                    {
+                        ShowWindow<MainWindow>();
+                    }
                 }
             });
             return Task.FromResult(0);
