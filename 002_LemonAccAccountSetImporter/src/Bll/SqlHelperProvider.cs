@@ -84,12 +84,16 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             //check some
             CheckServer();
             CheckDataBase();
-            // Both Initial Catalog and database name the catalog; SqlClient keeps the last value,
-            // so DataBase overrides master.
+            // The builder quotes values that contain ';' or '=' so they cannot split the
+            // connection string.
+            var builder = new SqlConnectionStringBuilder
+            {
+                DataSource = _sqlHelperModel.Server,
+                InitialCatalog = _sqlHelperModel.DataBase,
+                IntegratedSecurity = true
+            };
             return
-                new SqlHelper(
-                    "Data Source=" + _sqlHelperModel.Server +
-                    ";Initial Catalog=master;Integrated security=true;database=" + _sqlHelperModel.DataBase + ";");
+                new SqlHelper(builder.ConnectionString);
         }
     }
 
