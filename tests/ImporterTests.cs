@@ -90,12 +90,13 @@ namespace Tests
             Assert.Equal(10, (double)balances[1405]["InitialQut"]);
             Assert.Contains(package["InitialBalanceAA"], b => (string)b["AAEIds"] == "101" && (double)b["Debit"] == 500);
 
-            // The first voucher is in period 11, so the periods run past twelve into 2027.
+            // The first voucher row is in period 2 of 2027: the periods run from January 2026 to it,
+            // and those holding vouchers are marked.
             var periods = package["Period"].ToList();
-            Assert.Equal(13, periods.Count);
-            Assert.Equal((13, 2027, 1), ((int)periods[12]["PId"], (int)periods[12]["Year"], (int)periods[12]["SN"]));
-            Assert.Equal(1, (int)periods[10]["Status"]);
-            Assert.Equal(3, package["Voucher"].Count());
+            Assert.Equal(14, periods.Count);
+            Assert.Equal((14, 2027, 2, 1), ((int)periods[13]["PId"], (int)periods[13]["Year"], (int)periods[13]["SN"], (int)periods[13]["Status"]));
+            Assert.Equal(new[] { 1, 0 }, new[] { periods[0], periods[10] }.Select(p => (int)p["Status"]));
+            Assert.Equal(new[] { 14, 1, 1 }, package["Voucher"].Select(v => (int)v["PId"]));
             Assert.Equal(6, package["VoucherEntry"].Count());
             Assert.Equal(new[] { 102, 101 }, package["AssistingAccounting"].Select(a => (int)a["AAEId"]));
         }

@@ -544,9 +544,8 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             List<Period> sbList = new List<Period>();
 
             StringBuilder sb = new StringBuilder();
-            // Returns one row per voucher, so repeated periods count more than once in the loop
-            // bound.
-            sb.Append("select FYear,FPeriod from t_Voucher");
+            // One row per period that holds vouchers, earliest first.
+            sb.Append("select distinct FYear,FPeriod from t_Voucher order by FYear,FPeriod");
 
             using (SqlDataReader sdr = _sqlHelperProvider.GetSqlHelper().ExecuteReader(
                 sb.ToString()))
@@ -564,13 +563,13 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
             if (sbList.Count > 0)
             {
-                // The first year is taken from whichever voucher row the reader returns first.
+                // The first year is that of the earliest voucher period.
                 currentYear = sbList[0].Year;
 
                 //至少生成12个会计期间，超过12个则全部生成
-                for (int j = 1; j <= Math.Max(12, sbList[0].SN - 1 + sbList.Count); j++)
+                for (int j = 1; j <= Math.Max(12, (sbList[sbList.Count - 1].Year - sbList[0].Year) * 12 + sbList[sbList.Count - 1].SN); j++)
                 {
-                    Period period = sbList.FirstOrDefault(m => m.SN == j && m.Year == currentYear);
+                    Period period = sbList.FirstOrDefault(m => m.SN == (j % 12 == 0 ? 12 : j % 12) && m.Year == currentYear);
 
                     if (period == null)
                     {

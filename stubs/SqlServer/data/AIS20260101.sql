@@ -58,10 +58,11 @@ insert into t_QuantityBalance values (2026, 1, 1405, 0, 1, 10, 0, 0, 10);
 create table t_VoucherGroup (FGroupID int, FName nvarchar(20));
 insert into t_VoucherGroup values (1, '记'), (2, '收');
 
--- The first voucher row is in period 11, so the ledger's periods run into 2027.
+-- The first voucher row is in period 2 of 2027, a later year than the others, so the ledger's
+-- periods run from January 2026 into 2027.
 create table t_Voucher (FVoucherID int, FYear int, FPeriod int, FGroupID int, FNumber int, FDate datetime, FPosted int);
 insert into t_Voucher values
-  (1, 2026, 11, 1, 1, '2026-11-20 00:00:00', 1),
+  (1, 2027, 2, 1, 1, '2027-02-20 00:00:00', 1),
   (2, 2026, 1, 1, 1, '2026-01-05 00:00:00', 0),
   (3, 2026, 1, 2, 2, '2026-01-18 00:00:00', 1);
 
