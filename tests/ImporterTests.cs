@@ -112,8 +112,16 @@ namespace Tests
             Assert.Equal((2, 2), ((int)subjects["100201"]["ParentId"], (int)subjects["100201"]["AsubLevel"]));
             Assert.Equal((3, 3), ((int)subjects["10020101"]["ParentId"], (int)subjects["10020101"]["AsubLevel"]));
             Assert.Equal(new[] { 1, 1, 1, 0 }, package["Period"].Take(4).Select(p => (int)p["Status"]));
-            Assert.Equal(4, package["VoucherEntry"].Count());
-            Assert.Equal("1,3,7", (string)package["VoucherEntry"][0]["AAEIds"]);
+
+            // Voucher numbers restart in each period and type, and the rows come in no order: each
+            // voucher and entry keeps its own period, and both are numbered within the period.
+            Assert.Equal(new[] { (1, 1, 1), (1, 2, 2), (2, 1, 1) }, package["Voucher"].Select(v => ((int)v["PId"], (int)v["VId"], (int)v["VGId"])));
+            var entries = package["VoucherEntry"].ToList();
+            Assert.Equal(new[] { (1, 1, 1), (1, 1, 2), (1, 2, 3), (1, 2, 4), (2, 1, 1), (2, 1, 2) }, entries.Select(e => ((int)e["PId"], (int)e["VId"], (int)e["VEId"])));
+            Assert.Equal(300, (double)entries[0]["Price"]);
+            Assert.Equal(0, (double)entries[2]["Price"]);
+            // Codes need not be numbers: customer A3 is item 6.
+            Assert.Equal(new[] { "1,3,8", "6" }, new[] { entries[0], entries[3] }.Select(e => (string)e["AAEIds"]));
         }
 
         [Fact]

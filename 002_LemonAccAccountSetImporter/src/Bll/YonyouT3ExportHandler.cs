@@ -164,7 +164,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                 {
                     aaeList.Add(new AssistingAccountingEntry()
                     {
-                        AAEId = Convert.ToInt32(sr.GetString(0)),
+                        AAEId = aaeList.Count + 1,
                         AANum = sr.GetString(0),
                         AAName = sr.GetString(1),
                         AATId = 1,
@@ -186,7 +186,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                 {
                     aaeList.Add(new AssistingAccountingEntry()
                     {
-                        AAEId = Convert.ToInt32(sr.GetString(0)),
+                        AAEId = aaeList.Count + 1,
                         AANum = sr.GetString(0),
                         AAName = sr.GetString(1),
                         AATId = 2,
@@ -208,7 +208,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                 {
                     aaeList.Add(new AssistingAccountingEntry()
                     {
-                        AAEId = Convert.ToInt32(sr.GetString(0)),
+                        AAEId = aaeList.Count + 1,
                         AANum = sr.GetString(0),
                         AAName = sr.GetString(1),
                         AATId = 3,
@@ -230,7 +230,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                 {
                     aaeList.Add(new AssistingAccountingEntry()
                     {
-                        AAEId = Convert.ToInt32(sr.GetString(0)),
+                        AAEId = aaeList.Count + 1,
                         AANum = sr.GetString(0),
                         AAName = sr.GetString(1),
                         AATId = 4,
@@ -261,7 +261,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         {
                             aaeList.Add(new AssistingAccountingEntry()
                             {
-                                AAEId = Convert.ToInt32(sra.GetString(0)),
+                                AAEId = aaeList.Count + 1,
                                 AANum = sr.GetString(0) + "-" + sra.GetString(0),
                                 AAName = sra.GetString(1),
                                 AATId = 5,
@@ -505,11 +505,10 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                 }
             }
             cmdText.Clear();
-            // This gives one row per voucher, keyed by sign sequence and number, taking the
-            // largest period and bill date among its entries. vId restarts at 1 each time the
-            // period changes, so the per-period numbering relies on rows arriving grouped by
-            // period.
-            cmdText.Append("select max(iperiod),isignseq,ino_id,max(dbill_date) from GL_accvouch where iflag is null and iperiod<>0 group by isignseq,ino_id");
+            // This gives one row per voucher, keyed by period, sign sequence and number, taking
+            // the largest bill date among its entries. vId restarts at 1 each time the period
+            // changes, so the rows are ordered by period.
+            cmdText.Append("select iperiod,isignseq,ino_id,max(dbill_date) from GL_accvouch where iflag is null and iperiod<>0 group by isignseq,ino_id,iperiod order by iperiod,isignseq,ino_id");
             using (var sr = _sqlHelperProvider.GetSqlHelper().ExecuteReader(cmdText.ToString()))
             {
                 var pId = 0;
@@ -534,11 +533,12 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
             cmdText.Clear();
             cmdText.Append("select iperiod,ino_id,inid,cdigest,ccode,md,mc,nd_s,nc_s,b.i_id,nfrat,md_f,mc_f, ");
-            cmdText.Append("cdept_id,cperson_id,ccus_id,csup_id,citem_class,citem_id ");
+            cmdText.Append("cdept_id,cperson_id,ccus_id,csup_id,citem_class,citem_id,isignseq ");
             cmdText.Append("from GL_accvouch a ");
             cmdText.Append("left join foreigncurrency b ");
             cmdText.Append("on a.cexch_name=b.cexch_name ");
-            cmdText.Append("where iflag is null and iperiod<>0");
+            cmdText.Append("where iflag is null and iperiod<>0 ");
+            cmdText.Append("order by iperiod,isignseq,ino_id,inid");
             using (var sr = _sqlHelperProvider.GetSqlHelper().ExecuteReader(cmdText.ToString()))
             {
                 var pId = 0;
@@ -555,14 +555,14 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                     var ve = new VoucherEntry()
                     {
                         PId = sr.GetByte(0),
-                        VId = vList.First(m=>m.VNum==sr.GetInt16(1)).VId,
+                        VId = vList.First(m=>m.PId==sr.GetByte(0) && m.VGId==sr.GetByte(19) && m.VNum==sr.GetInt16(1)).VId,
                         VEId = ++veId,
                         Description = sr.GetString(3),
                         AsubId = asubList.First(m=>m.AsubCode==sr.GetString(4)).AsubId,
                         Debit = sr.GetSqlMoney(5).ToDouble(),
                         Credit = sr.GetSqlMoney(6).ToDouble(),
                         Quantity = sr.GetDouble(7) + sr.GetDouble(8),
-                        Price = (sr.GetSqlMoney(5).ToDouble() + sr.GetSqlMoney(6).ToDouble())/ (sr.GetDouble(7) + sr.GetDouble(8)),
+                        Price = sr.GetDouble(7) + sr.GetDouble(8) == 0 ? 0 : (sr.GetSqlMoney(5).ToDouble() + sr.GetSqlMoney(6).ToDouble())/ (sr.GetDouble(7) + sr.GetDouble(8)),
                         ForeignCurrency = sr.IsDBNull(9) ? ForeignCurrency.否 : ForeignCurrency.是,
                         FCId = (sr.IsDBNull(9) ? 1 : sr.GetInt32(9)),
                         FCRate = sr.GetDouble(10),

@@ -1,4 +1,5 @@
--- T3 ledger 001, year 2026: periods 1 and 2 are closed.
+-- T3 ledger 001, year 2026: periods 1 and 2 are closed. Voucher numbers restart in each period and
+-- each voucher type.
 create table GL_mend (iperiod tinyint, bflag bit);
 insert into GL_mend values (1, 1), (2, 1), (3, 0), (4, 0);
 
@@ -26,7 +27,7 @@ insert into Department values ('1', '财务部'), ('2', '销售部');
 create table Person (cPersonCode nvarchar(20), cPersonName nvarchar(40));
 insert into Person values ('1', '张三');
 create table Customer (cCusCode nvarchar(20), cCusName nvarchar(100));
-insert into Customer values ('1', '青橙贸易'), ('2', '蓝莓科技');
+insert into Customer values ('1', '青橙贸易'), ('2', '蓝莓科技'), ('A3', '柚子商行');
 create table Vendor (cVenCode nvarchar(20), cVenName nvarchar(100));
 insert into Vendor values ('1', '柠檬供应商');
 create table fitem (citem_class nvarchar(2), ctable nvarchar(30));
@@ -53,7 +54,7 @@ insert into GL_accass values
   ('6602', '1', '1', null, null, '01', '001', null, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 
 create table dsign (isignseq tinyint, csign nvarchar(4), ctext nvarchar(20));
-insert into dsign values (1, '记', '记账凭证');
+insert into dsign values (1, '记', '记账凭证'), (2, '收', '收款凭证');
 
 create table GL_accvouch (iperiod tinyint, isignseq tinyint, ino_id smallint, inid smallint, dbill_date datetime,
   cdigest nvarchar(120), ccode nvarchar(40), md money, mc money, nd_s float, nc_s float, cexch_name nvarchar(20),
@@ -62,7 +63,10 @@ create table GL_accvouch (iperiod tinyint, isignseq tinyint, ino_id smallint, in
 insert into GL_accvouch values
   (1, 1, 1, 1, '2026-01-10 00:00:00', '报销差旅费', '6602', 300, 0, 1, 0, null, 0, 0, 0, '1', '1', null, null, '01', '001', null),
   (1, 1, 1, 2, '2026-01-10 00:00:00', '报销差旅费', '1001', 0, 300, 0, 1, null, 0, 0, 0, null, null, null, null, null, null, null),
-  (2, 1, 2, 1, '2026-02-12 00:00:00', '收到美元货款', '100201', 710, 0, 0, 0, '美元', 7.1, 100, 0, null, null, null, null, null, null, null),
-  (2, 1, 2, 2, '2026-02-12 00:00:00', '收到美元货款', '1122', 0, 710, 0, 0, null, 0, 0, 0, null, null, '1', null, null, null, null),
+  (2, 1, 1, 1, '2026-02-12 00:00:00', '收到美元货款', '100201', 710, 0, 0, 0, '美元', 7.1, 100, 0, null, null, null, null, null, null, null),
+  (2, 1, 1, 2, '2026-02-12 00:00:00', '收到美元货款', '1122', 0, 710, 0, 0, null, 0, 0, 0, null, null, '1', null, null, null, null),
   (2, 1, 3, 1, '2026-02-20 00:00:00', '作废凭证', '1001', 50, 0, 0, 0, null, 0, 0, 0, null, null, null, null, null, null, 1),
-  (0, 1, 0, 1, '2026-01-01 00:00:00', '期初', '1001', 0, 0, 0, 0, null, 0, 0, 0, null, null, null, null, null, null, null);
+  (0, 1, 0, 1, '2026-01-01 00:00:00', '期初', '1001', 0, 0, 0, 0, null, 0, 0, 0, null, null, null, null, null, null, null),
+  -- A period-1 receipt voucher stored after period 2's rows.
+  (1, 2, 1, 1, '2026-01-15 00:00:00', '收到货款', '1001', 200, 0, 0, 0, null, 0, 0, 0, null, null, null, null, null, null, null),
+  (1, 2, 1, 2, '2026-01-15 00:00:00', '收到货款', '1122', 0, 200, 0, 0, null, 0, 0, 0, null, null, 'A3', null, null, null, null);
