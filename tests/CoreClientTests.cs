@@ -109,6 +109,7 @@ namespace Tests
 
                 var failedGet = await client.GetAsync<Reply>(server.Url + "fail", null);
                 var failedPost = await client.PostAsync<Reply>(server.Url + "fail", null);
+                await client.GetAsync<Reply>(server.Url + "ok?x=1", new HttpClientRequestOptions { AppendQueryString = "appasid=abc" });
 
                 Assert.Equal("/ok?appasid=abc", server.Requests[0].PathAndQuery);
                 Assert.Null(server.Requests[0].Authorization);
@@ -116,6 +117,8 @@ namespace Tests
                 Assert.Equal("a=1", server.Requests[2].Body);
                 Assert.StartsWith("application/x-www-form-urlencoded", server.Requests[2].ContentType);
                 Assert.Equal("{\"a\":\"1\"}", server.Requests[3].Body);
+                Assert.StartsWith("application/json", server.Requests[3].ContentType);
+                Assert.Equal("/ok?x=1&appasid=abc", server.Requests[6].PathAndQuery);
                 Assert.Equal(500, failedGet.Status);
                 Assert.Equal("Get 方法请求出错", failedGet.Message);
                 Assert.Null(failedGet.Data);

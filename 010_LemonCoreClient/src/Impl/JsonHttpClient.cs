@@ -10,6 +10,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace Lemon.Core.Client.Impl
@@ -123,7 +124,7 @@ namespace Lemon.Core.Client.Impl
             {
                 case "application/json":
                     //body传json的字符串
-                    httpContent = new StringContent(JsonConvert.SerializeObject(options.Body));
+                    httpContent = new StringContent(JsonConvert.SerializeObject(options.Body), Encoding.UTF8, "application/json");
                     break;
 
                 default:
@@ -202,6 +203,7 @@ namespace Lemon.Core.Client.Impl
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", uc.Token?.AccessToken);
             }
 
+            using (httpClient)
             using (var form = new MultipartFormDataContent())
             {
                 // Must be set before this client sends anything; HttpClient rejects timeout
@@ -230,11 +232,13 @@ namespace Lemon.Core.Client.Impl
         private string GetUrlBy(string url, HttpClientRequestOptions options)
         {
             string requestUrl = url;
-            // Blank or whitespace AppendQueryString returns url exactly as given.
+            // Blank or whitespace AppendQueryString returns url exactly as given. The getter's
+            // leading '?' is dropped, since the setter adds one, and '&' joins an existing query.
             if (!string.IsNullOrWhiteSpace(options.AppendQueryString))
             {
                 UriBuilder builder = new UriBuilder(url);
-                builder.Query = builder.Query + options.AppendQueryString;
+                var query = builder.Query.TrimStart('?');
+                builder.Query = query.Length > 0 ? query + "&" + options.AppendQueryString : options.AppendQueryString;
                 requestUrl = builder.ToString();
             }
             return requestUrl;
