@@ -69,15 +69,19 @@ namespace Tests
         [Fact]
         public void ProgramEndsAtOnceWhenTheSwitchIsOff()
         {
-            var log = Path.GetTempFileName();
-            SetSwitch("{\"open\":0}");
             try
             {
-                using (var news = StartNews(log, Path.GetTempFileName()))
+                // A "0" anywhere in the reply, its first character included, turns the news off.
+                foreach (var reply in new[] { "{\"open\":0}", "0" })
                 {
-                    Assert.True(news.WaitForExit(20000));
+                    var log = Path.GetTempFileName();
+                    SetSwitch(reply);
+                    using (var news = StartNews(log, Path.GetTempFileName()))
+                    {
+                        Assert.True(news.WaitForExit(20000));
+                    }
+                    Assert.Equal("", File.ReadAllText(log));
                 }
-                Assert.Equal("", File.ReadAllText(log));
             }
             finally
             {
@@ -94,7 +98,7 @@ namespace Tests
             var window = new BlinkBrowserWindow(new BLinkBrowserOptions
             {
                 CookiePath = Path.GetTempPath(),
-                AppendUserAgent = new[] { " Test" },
+                AppendUserAgent = new[] { "Test" },
                 WindowRect = new Rectangle(0, 0, 800, 600),
                 OnCreateViewCallback = (type, url) => opened.Add((type, url))
             });

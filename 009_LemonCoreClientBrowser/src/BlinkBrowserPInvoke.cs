@@ -82,6 +82,9 @@ namespace Lemon.Core.Client.Browser
         [DllImport(Dll, CallingConvention = CallingConvention.Cdecl)]
         public static extern void wkeSetCookieEnabled(IntPtr webView, [MarshalAs(UnmanagedType.I1)] bool enable);
 
+        [DllImport(Dll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public static extern void wkeSetCookieJarPath(IntPtr webView, string path);
+
         /// <summary>
         /// The engine's UTF-8 user agent.
         /// </summary>

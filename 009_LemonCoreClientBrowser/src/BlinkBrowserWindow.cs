@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
+using System.Linq;
 
 namespace Lemon.Core.Client.Browser
 {
@@ -67,12 +68,13 @@ namespace Lemon.Core.Client.Browser
             {
                 Directory.CreateDirectory(cookiePath);
             }
+            BlinkBrowserPInvoke.wkeSetCookieJarPath(_currentBWindow, cookiePath);
 
             // 设置 User-Agent
             var _userAgent = Marshal.PtrToStringAnsi(BlinkBrowserPInvoke.wkeGetUserAgent(_currentBWindow));
-            // AppendUserAgent must be non-null, since string.Join throws on null. For example,
-            // {"A","B"} adds "A B" straight onto the engine's default string.
-            _userAgent += string.Join(" ", _options.AppendUserAgent);
+            // AppendUserAgent must be non-null. Each part follows a space, so {"A","B"} adds " A B"
+            // to the engine's default string.
+            _userAgent += string.Concat(_options.AppendUserAgent.Select(part => " " + part));
             BlinkBrowserPInvoke.wkeSetUserAgentW(_currentBWindow, _userAgent);
 
             //初始化默认的JS事件

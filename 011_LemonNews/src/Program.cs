@@ -27,7 +27,7 @@ namespace Lemon.News
             if (result.StatusCode == HttpStatusCode.OK)
             {
                 var content = result.Content.ReadAsStringAsync().Result;
-                if (content.IndexOf("0") > 0)
+                if (content.IndexOf("0") >= 0)
                 {
                     Application.Exit();
                     return;

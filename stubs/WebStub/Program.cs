@@ -80,7 +80,7 @@ namespace WebStub
                 case "/account/sms": return SendSms(form);
                 case "/account/codesignin": return CodeSignIn(form);
                 case "/news/switch":
-                    // POST replaces the reply; one holding "0" past its first character keeps the news closed.
+                    // POST replaces the reply; one holding "0" keeps the news closed.
                     if (request.HttpMethod == "POST") _newsSwitch = body.Trim();
                     return (200, _newsSwitch);
                 case "/news/page":

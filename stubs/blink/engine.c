@@ -236,6 +236,13 @@ void wkeSetCookieEnabled(void *view, _Bool enable)
     log_call("wkeSetCookieEnabled %d", enable);
 }
 
+void wkeSetCookieJarPath(void *view, const uint16_t *path)
+{
+    char *text = utf8(path);
+    log_call("wkeSetCookieJarPath %s", text);
+    free(text);
+}
+
 const char *wkeGetUserAgent(void *view)
 {
     window_t *w = window_of(view);
