@@ -75,18 +75,19 @@ namespace Tests
                 first.Send("lineOn", "PcClient@start://acc");
                 Assert.Equal("start://acc", first.Next());
 
-                // The same start URI again: the newcomer closes, the first shows itself.
-                second.Send("lineOn", "PcClient@Start://Acc");
+                // The same start URI again: the newcomer closes, the first shows itself. Its reply
+                // carries the newcomer's callback id, though another client lines on meanwhile.
+                second.Send("lineOn", "PcClient@Start://Acc", "second");
                 Assert.Equal("Close://App", second.Next());
-                Assert.Equal("Show://acc", first.Next());
+                other.Send("lineOn", "Helper@start://acc");
+                Assert.True(first.Received.TryTake(out var show, 3000));
+                Assert.Equal(("Show://acc", "second"), (show.Data, show.CallbackId));
+                Assert.Equal("start://acc", other.Next());
 
                 // Another start URI is handed to the running client.
                 news.Send("lineOn", "PcClient@start://news");
                 Assert.Equal("start://news", first.Next());
                 Assert.True(news.Silent());
-
-                other.Send("lineOn", "Helper@start://acc");
-                Assert.Equal("start://acc", other.Next());
 
                 first.Send("broadcast", "hello://all");
                 Assert.Equal("hello://all", first.Next());

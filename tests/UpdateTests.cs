@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using ValteTia.ShareService.Impl;
@@ -132,6 +133,12 @@ namespace Tests
             PostSettings("UpdateSwitch=true|SourceHost=http://src/");
             Assert.Equal((false, 0), probe.Span());
             Assert.Equal((false, false, null, null), probe.Update());
+
+            // A settings host that cannot be reached fails the same way, and the service starts.
+            typeof(UpdateServiceTempl).GetField("_configHost", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(probe, "http://localhost:1/update/settings");
+            Assert.Equal((false, 0), probe.Span());
+            probe.Start();
+            probe.Stop();
         }
     }
 }

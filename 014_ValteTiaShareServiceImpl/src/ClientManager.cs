@@ -36,7 +36,11 @@ namespace ValteTia.ShareService.Impl
 
         public bool TryGet(string appname, out Client client)
         {
-            var c = _clients.FirstOrDefault(t => t.AppInstanceName.Equals(appname, System.StringComparison.OrdinalIgnoreCase));
+            Client c;
+            lock (_sync)
+            {
+                c = _clients.FirstOrDefault(t => t.AppInstanceName.Equals(appname, System.StringComparison.OrdinalIgnoreCase));
+            }
             if(c == null)
             {
                 client = null;
@@ -48,12 +52,21 @@ namespace ValteTia.ShareService.Impl
 
         public void RemoveClient(string clientid)
         {
-            _clients.RemoveWhere(c => c.OrginalName.Equals(clientid, System.StringComparison.OrdinalIgnoreCase));
+            lock (_sync)
+            {
+                _clients.RemoveWhere(c => c.OrginalName.Equals(clientid, System.StringComparison.OrdinalIgnoreCase));
+            }
         }
 
+        /// <summary>
+        /// A copy taken under the lock, so callers may enumerate it while clients come and go.
+        /// </summary>
         public ICollection<Client> GetAll()
         {
-            return _clients;
+            lock (_sync)
+            {
+                return _clients.ToList();
+            }
         }
 
         public void Clear()

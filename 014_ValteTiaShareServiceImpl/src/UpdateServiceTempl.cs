@@ -12,6 +12,7 @@ namespace ValteTia.ShareService.Impl
     public abstract class UpdateServiceTempl : ILMWindowsService
     {
         private readonly string _configHost;
+        private IDisposable _timer;
 
         public UpdateServiceTempl()
         {
@@ -36,7 +37,7 @@ namespace ValteTia.ShareService.Impl
                 spanMin = span;
             }
 
-            Observable.Interval(TimeSpan.FromMinutes(spanMin)).SubscribeOn(NewThreadScheduler.Default).Subscribe(t =>
+            _timer = Observable.Interval(TimeSpan.FromMinutes(spanMin)).SubscribeOn(NewThreadScheduler.Default).Subscribe(t =>
             {
                 var (configGetSuccess, switcher, sourceHost, signCfgHost) = GetUpdateConfig();
                 if(!switcher)
@@ -64,6 +65,7 @@ namespace ValteTia.ShareService.Impl
 
         public virtual void Stop()
         {
+            _timer?.Dispose();
         }
 
         protected (bool success, int span) GetUpdateSpanConfig()
@@ -117,19 +119,33 @@ namespace ValteTia.ShareService.Impl
         }
 
 
+        /// <summary>
+        /// A host that cannot be reached fails like an error status, so start-up and the timer
+        /// go on with the defaults.
+        /// </summary>
         protected (bool success, string[] configs) GetRemoteConfigString()
         {
-            var client = new HttpClient();
-            var httpResponse = client.GetAsync(_configHost).Result;
-            if (httpResponse.StatusCode != System.Net.HttpStatusCode.OK)
+            try
             {
-                LogManager.Instance.Debug($"fetch config error:{httpResponse.StatusCode}");
+                using (var client = new HttpClient())
+                using (var httpResponse = client.GetAsync(_configHost).Result)
+                {
+                    if (httpResponse.StatusCode != System.Net.HttpStatusCode.OK)
+                    {
+                        LogManager.Instance.Debug($"fetch config error:{httpResponse.StatusCode}");
+                        return (false, null);
+                    }
+
+                    var configStr = httpResponse.Content.ReadAsStringAsync().Result;
+                    var configArr = configStr.Split('|');
+                    return (true, configArr);
+                }
+            }
+            catch (AggregateException ex)
+            {
+                LogManager.Instance.Debug($"fetch config error:{ex.InnerException?.Message}");
                 return (false, null);
             }
-
-            var configStr = httpResponse.Content.ReadAsStringAsync().Result;
-            var configArr = configStr.Split('|');
-            return (true, configArr);
         }
 
         protected string GetConfig(string key, string[] configs)

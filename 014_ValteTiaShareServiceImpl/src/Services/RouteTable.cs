@@ -23,7 +23,7 @@ namespace ValteTia.ShareService.Impl.Services
                 return true;
             }
 
-            throw new ArgumentNullException("map error not found handler");
+            return false;
         }
     }
 }

@@ -28,29 +28,36 @@ namespace ValteTia.ShareService.Impl.Services
                              });            
         }
 
+        /// <summary>
+        /// One controller serves every session, so messages are handled one at a time: Context
+        /// stays the current message's until its action returns.
+        /// </summary>
         public void Handle(WsContext wsContext)
         {
-            try
+            lock (_actions)
             {
-                Context = wsContext;
-                if (_actions.TryGetValue(Context.Request.Action, out MethodInfo info))
+                try
                 {
-                    if (Context.Request.Data.GetType().Name == "JArray")
+                    Context = wsContext;
+                    if (_actions.TryGetValue(Context.Request.Action, out MethodInfo info))
                     {
-                        info.Invoke(this, ((JArray)Context.Request.Data).ToObject<object[]>());
+                        if (Context.Request.Data.GetType().Name == "JArray")
+                        {
+                            info.Invoke(this, ((JArray)Context.Request.Data).ToObject<object[]>());
+                        }
+                        else
+                        {
+                            info.Invoke(this, new[] { Context.Request.Data });
+                        }
+                        return;
                     }
-                    else
-                    {
-                        info.Invoke(this, new[] { Context.Request.Data });
-                    }
-                    return;
-                }
 
-                throw new KeyNotFoundException("action not found:" + wsContext.Request.Action);
-            }
-            catch (Exception ex)
-            {
-                LogManager.Instance.Error(ex.Message);
+                    throw new KeyNotFoundException("action not found:" + wsContext.Request.Action);
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Instance.Error(ex.Message);
+                }
             }
         }
     }
