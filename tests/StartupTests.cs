@@ -8,6 +8,8 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
 using System.Net.Http;
+using System.Reactive.Linq;
+using System.Reflection;
 using System.Threading;
 using ValteTia.Startup.Core.WsService;
 using System.Collections.Generic;
@@ -112,9 +114,11 @@ namespace Tests
             Assert.True(opened.TryTake(out var ok, 3000));
             Assert.Equal("ok", ok);
 
-            first.Online("start://acc");
+            var online = first.Online("start://acc");
             Assert.True(firstDown.TryTake(out var answer, 3000));
             Assert.Equal("start://acc", answer);
+            // The reply came before the returned stream had a subscriber, which still gets it.
+            Assert.Equal("start://acc", online.Timeout(TimeSpan.FromSeconds(3)).First());
 
             // The same client started again is told to close; the running one to show itself.
             second.Online("start://acc");
@@ -122,6 +126,11 @@ namespace Tests
             Assert.Equal("Close://App", close);
             Assert.True(firstDown.TryTake(out var show, 3000));
             Assert.Equal("Show://acc", show);
+
+            // sendOne hands a start URI to the named client, here the sender itself.
+            typeof(WebSocketAppStateService).GetMethod("SendOne", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(first, new object[] { "//news" });
+            Assert.True(firstDown.TryTake(out var handed, 3000));
+            Assert.Equal("start://news", handed);
             first.OffLine("start://acc");
             second.Close();
         }

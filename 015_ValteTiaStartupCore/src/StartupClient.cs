@@ -122,9 +122,11 @@ namespace ValteTia.Startup.Core
 
         private string ReadDeviceId()
         {
-            var reg = Registry.LocalMachine.OpenSubKey(@"Software\Garvador", false);
-            // Null when the key or its value is missing. The key is opened read-only.
-            return reg?.GetValue("DeviceId")?.ToString();
+            using (var reg = Registry.LocalMachine.OpenSubKey(@"Software\Garvador", false))
+            {
+                // Null when the key or its value is missing. The key is opened read-only.
+                return reg?.GetValue("DeviceId")?.ToString();
+            }
         }
 
         private string GetConfigOrError(string key)
@@ -202,7 +204,7 @@ namespace ValteTia.Startup.Core
                                            .Select(p => new DirectoryInfo(p)).Where(di => di.Name.StartsWith(moduleName, StringComparison.OrdinalIgnoreCase))
                                             .OrderByDescending(p => p.Name)
                                             .FirstOrDefault()
-                                            .FullName;
+                                            ?.FullName;
             return path;
         }
         /// <summary>

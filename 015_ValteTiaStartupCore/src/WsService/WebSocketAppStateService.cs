@@ -159,7 +159,7 @@ namespace ValteTia.Startup.Core.WsService
                var request = new WsRequest("AppState")
                {
                    Action = "sendOne",
-                   Data = "[\"PcClient\",\"start:" + msg + "\"]",
+                   Data = new[] { "PcClient", "start:" + msg },
                    CallbackId = id
                };
 
@@ -169,9 +169,12 @@ namespace ValteTia.Startup.Core.WsService
         private IObservable<string> Send(Action<string> execute)
         {
             // Format "n" gives 32 hex digits without dashes. Replies are matched on CallbackId and
-            // their data lowercased. The stream never completes by itself.
+            // their data lowercased. They are kept from before the request is sent, so a caller
+            // that subscribes after a quick reply still gets it. The stream never completes by
+            // itself.
             var id = Guid.NewGuid().ToString("n");
-            IObservable<string> t = _callbacks.Where(r => r.CallbackId == id).Select(r => r.Data.ToLower());
+            var t = _callbacks.Where(r => r.CallbackId == id).Select(r => r.Data.ToLower()).Replay();
+            t.Connect();
             execute(id);
             return t;
         }
