@@ -272,7 +272,11 @@ namespace ValteTia.Updater
                     Directory.CreateDirectory(destFullPath);
                 }
 
-                CopyAllDirTo(sourceFullPath, destFullPath);
+                // A module with no folder in the workspace yet has nothing to copy.
+                if (sourceFullPath != null)
+                {
+                    CopyAllDirTo(sourceFullPath, destFullPath);
+                }
 
             });
 
@@ -306,7 +310,7 @@ namespace ValteTia.Updater
                 }
                 return Directory.GetDirectories(upPath).Select(p => new DirectoryInfo(p))
                     .Where(di => di.Name.Split('_')[0].Equals(mName, StringComparison.OrdinalIgnoreCase)).OrderByDescending(di => di.Name)
-                    .FirstOrDefault().FullName;
+                    .FirstOrDefault()?.FullName;
             }
             catch (Exception ex)
             {
@@ -322,7 +326,7 @@ namespace ValteTia.Updater
             var modules = _manifestFileName.Select(m => new ModuleItem(m)).ToList();
             foreach (var mi in modules)
             {
-                if (_updateItems.Any(op => op.Path.StartsWith(mi.ModulePathName)))//判断更新对象里是否有该模块对象
+                if (_updateItems.Any(op => op.Path.StartsWith(mi.ModulePathName + "/")))//判断更新对象里是否有该模块对象
                 {
                     execute(mi);
                 }
@@ -410,12 +414,12 @@ namespace ValteTia.Updater
                 catch (UnauthorizedAccessException e)
                 {
                     Console.WriteLine(e.Message);
-                    continue;
+                    throw;
                 }
                 catch (DirectoryNotFoundException e)
                 {
                     Console.WriteLine(e.Message);
-                    continue;
+                    throw;
                 }
 
 
@@ -428,13 +432,13 @@ namespace ValteTia.Updater
                 catch (UnauthorizedAccessException e)
                 {
                     Console.WriteLine(e.Message);
-                    continue;
+                    throw;
                 }
 
                 catch (DirectoryNotFoundException e)
                 {
                     Console.WriteLine(e.Message);
-                    continue;
+                    throw;
                 }
                 //copy all files
                 foreach (string file in files)

@@ -26,7 +26,7 @@ namespace ValteTia.Updater
             this.TargetPath = targetPath;
             this.AppRootDir = appRootPath;
             var moduleName = string.Join("|", dirpath.Replace(appRootPath, "").Split(new char[] { Path.DirectorySeparatorChar }));
-            moduleName = moduleName.Split('_')[0];
+            moduleName = string.Join("|", moduleName.Split('|').Select(m => m.Split('_')[0]));
             this.TargetXmlName = moduleName.Replace('|','_') +".xml"; //输出文件名
             this.IgnoreFile = ignoreFile; //忽略文件 (根据开发环境需要-忽略配置文件等)
         }
@@ -100,13 +100,12 @@ namespace ValteTia.Updater
         protected string GetMD5HashFromFile(FileInfo fileInfo)
         {
 
-            FileStream fs = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-
-            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-
-            byte[] retVal = md5.ComputeHash(fs);
-
-            fs.Close();
+            byte[] retVal;
+            using (FileStream fs = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
+            {
+                retVal = md5.ComputeHash(fs);
+            }
 
 
             StringBuilder sb = new StringBuilder();
