@@ -122,7 +122,8 @@ namespace ValteTia.Config
                 {
                     variables.Add(key, value);
 
-                    _confiures.Add(path, value);
+                    // The cache may already hold the path, in other case or from a non-json file.
+                    _confiures[path] = value;
                 }
 
                 File.WriteAllText(targetFile, JsonConvert.SerializeObject(variables));

@@ -8,13 +8,14 @@ namespace CommandFlag.Spliters
 
         public bool CanSplit(string input)
         {
-            // "//" is an escape, not a separator: "a//b" becomes "a|b" and is rejected.
-            return input.Replace(@"//", "|").IndexOf('/') > -1;
+            // "//" is an escape, not a separator, so "a//b" has none and is rejected. The escape is
+            // held as '\0', which a command line cannot carry, so a literal '|' stays as it is.
+            return input.Replace(@"//", "\0").IndexOf('/') > -1;
         }
 
         public string[] Splite(string input)
         {
-            var replaced = input.Replace(@"//", @"|");
+            var replaced = input.Replace(@"//", "\0");
             Stack<string> stack = new Stack<string>();
             int lastIndex = replaced.IndexOf('/');
             int lastlast = 0;
@@ -24,12 +25,12 @@ namespace CommandFlag.Spliters
 
             while ((lastlast = txt.IndexOf('/')) > 0)
             {
-                stack.Push(txt.Substring(0, lastlast).Replace(@"|", @"//"));
+                stack.Push(txt.Substring(0, lastlast).Replace("\0", @"//"));
                 txt = txt.Substring(lastlast + 1);
             }
             if (txt.Length > 0)
             {
-                stack.Push(txt.Replace(@"|", @"//"));
+                stack.Push(txt.Replace("\0", @"//"));
             }
             // Stack order reverses the segments: "/a=1/b" yields ["b", "a=1"].
             return stack.ToArray();

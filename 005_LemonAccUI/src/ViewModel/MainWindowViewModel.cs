@@ -182,8 +182,8 @@ namespace Lemon.Acc.UI.ViewModel
         }
 
         /// <summary>
-        /// Sets the maximized state before Show so the window reappears maximized, then brings it
-        /// to the front.
+        /// Sets the maximized state before Show so the window reappears maximized, with the title
+        /// bar's restore button, then brings it to the front.
         /// </summary>
         void ActiveWindow()
         {
@@ -191,6 +191,8 @@ namespace Lemon.Acc.UI.ViewModel
             if (win != null)
             {
                 win.WindowState = WindowState.Maximized;
+                MaximizeVisibility = Visibility.Collapsed;
+                RestoreVisibility = Visibility.Visible;
                 win.Show();
                 win.Activate();
             }

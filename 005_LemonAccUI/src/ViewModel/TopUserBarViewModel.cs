@@ -51,8 +51,12 @@ namespace Lemon.Acc.UI.ViewModel
             {
                 using (var outStream = new MemoryStream())
                 {
-                    var bitmap = new System.Drawing.Bitmap(ms);
-                    bitmap.Save(outStream, ImageFormat.Png);
+                    using (var bitmap = new System.Drawing.Bitmap(ms))
+                    {
+                        bitmap.Save(outStream, ImageFormat.Png);
+                    }
+                    // The decoder reads from the stream's position, which Save left at the end.
+                    outStream.Position = 0;
 
                     BitmapImage bitImg = new BitmapImage();
                     bitImg.BeginInit();
