@@ -96,9 +96,11 @@ namespace Tests
             Assert.Equal(14, periods.Count);
             Assert.Equal((14, 2027, 2, 1), ((int)periods[13]["PId"], (int)periods[13]["Year"], (int)periods[13]["SN"], (int)periods[13]["Status"]));
             Assert.Equal(new[] { 1, 0 }, new[] { periods[0], periods[10] }.Select(p => (int)p["Status"]));
-            Assert.Equal(new[] { 14, 1, 1 }, package["Voucher"].Select(v => (int)v["PId"]));
-            Assert.Equal(6, package["VoucherEntry"].Count());
-            Assert.Equal(new[] { 102, 101 }, package["AssistingAccounting"].Select(a => (int)a["AAEId"]));
+            Assert.Equal(new[] { 14, 1, 1, 14 }, package["Voucher"].Select(v => (int)v["PId"]));
+            // Entries are numbered through each period, whatever the order of the voucher ids.
+            Assert.Equal(new[] { (1, 2, 1), (1, 2, 2), (1, 3, 3), (1, 3, 4), (14, 1, 1), (14, 1, 2), (14, 4, 3), (14, 4, 4) },
+                package["VoucherEntry"].Select(e => ((int)e["PId"], (int)e["VId"], (int)e["VEId"])));
+            Assert.Equal(new[] { 101, 102 }, package["AssistingAccounting"].Select(a => (int)a["AAEId"]));
         }
 
         [Fact]

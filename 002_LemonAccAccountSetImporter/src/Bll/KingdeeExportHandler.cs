@@ -672,7 +672,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             // Details with id 0 get no item list. At 666 that becomes an empty string, so no
             // auxiliary rows are added.
             sb.Append("on a.FDetailID=b.FDetailID and a.FDetailID<>0 ");
-            sb.Append("order by FVoucherID,FEntryID");
+            sb.Append("order by (select FYear*100+FPeriod from t_Voucher v where v.FVoucherID=a.FVoucherID),FVoucherID,FEntryID");
 
             using (SqlDataReader sdr = _sqlHelperProvider.GetSqlHelper().ExecuteReader(
                 sb.ToString()))
@@ -682,8 +682,9 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                 int j = 0;
                 while (sdr.Read())
                 {
-                    // The line counter restarts only when the period changes. Lines are therefore
-                    // numbered straight through all vouchers of one period in FVoucherID order.
+                    // The line counter restarts only when the period changes, and the rows come
+                    // ordered by period. Lines are therefore numbered straight through all vouchers
+                    // of one period in FVoucherID order.
                     // For example, two vouchers with two lines each give 1,2,3,4.
                     if (j != vList.First(m => m.VId == sdr.GetInt32(0)).PId)
                     {

@@ -64,7 +64,8 @@ create table t_Voucher (FVoucherID int, FYear int, FPeriod int, FGroupID int, FN
 insert into t_Voucher values
   (1, 2027, 2, 1, 1, '2027-02-20 00:00:00', 1),
   (2, 2026, 1, 1, 1, '2026-01-05 00:00:00', 0),
-  (3, 2026, 1, 2, 2, '2026-01-18 00:00:00', 1);
+  (3, 2026, 1, 2, 2, '2026-01-18 00:00:00', 1),
+  (4, 2027, 2, 2, 1, '2027-02-25 00:00:00', 1);
 
 create table t_VoucherEntry (FVoucherID int, FEntryID int, FExplanation nvarchar(255), FAccountID int, FDC int,
   FAmount money, FQuantity float, FUnitPrice float, FCurrencyID int, FExchangeRate float, FAmountFor money, FDetailID int);
@@ -74,4 +75,6 @@ insert into t_VoucherEntry values
   (2, 0, '现金销售', 1001, 1, 1000, 0, 0, 1, 1, 1000, 0),
   (2, 1, '现金销售', 6001, 0, 1000, 0, 0, 1, 1, 1000, 0),
   (3, 0, '赊销', 1122, 1, 500, 0, 0, 1, 1, 500, 2),
-  (3, 1, null, 6001, 0, 500, 0, 0, 1, 1, 500, 0);
+  (3, 1, null, 6001, 0, 500, 0, 0, 1, 1, 500, 0),
+  (4, 0, '收到货款', 1001, 1, 300, 0, 0, 1, 1, 300, 0),
+  (4, 1, '收到货款', 1122, 0, 300, 0, 0, 1, 1, 300, 0);
