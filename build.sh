@@ -18,18 +18,18 @@ mkdir -p out/App && cp Shell/bin/Debug/net48/*.{exe,dll,config} out/App/
 SHARED=(CommandFlag.dll Lemon.Core.Client.dll Newtonsoft.Json.dll System.Reactive.dll
   System.Runtime.CompilerServices.Unsafe.dll System.Threading.Tasks.Extensions.dll)
 lay App examples/Services "${SHARED[@]}" ServicesExample.exe ServicesExample.exe.config
-lay App/Core_1 010_LemonCoreClient Lemon.Core.Client.dll
-lay App/Config_1 008_ValteTiaConfig ValteTia.Config.dll
-cp -r 008_ValteTiaConfig/server out/App/Config_1/
-lay App/Module/AccService_1 004_LemonAccServiceImpl Lemon.Acc.Service.Impl.dll Lemon.Acc.Metadata.dll
-lay App/Module/AccUI_1 005_LemonAccUI Lemon.Acc.UI.dll GalaSoft.MvvmLight.dll GalaSoft.MvvmLight.Extras.dll \
+lay App/Core_1 Lemon.Core.Client Lemon.Core.Client.dll
+lay App/Config_1 ValteTia.Config ValteTia.Config.dll
+cp -r ValteTia.Config/server out/App/Config_1/
+lay App/Module/AccService_1 Lemon.Acc.Service.Impl Lemon.Acc.Service.Impl.dll Lemon.Acc.Metadata.dll
+lay App/Module/AccUI_1 Lemon.Acc.UI Lemon.Acc.UI.dll GalaSoft.MvvmLight.dll GalaSoft.MvvmLight.Extras.dll \
   GalaSoft.MvvmLight.Platform.dll CommonServiceLocator.dll System.Windows.Interactivity.dll
-lay App/Module/AccountService_1 007_LemonAccountServiceImpl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
+lay App/Module/AccountService_1 Lemon.Account.Service.Impl Lemon.Account.Service.dll Lemon.Account.Service.Impl.dll
 lay App/Themes_1 Themes Lemon.Core.Client.Themes.dll
-lay App/Plugin/NewsStarter_1 012_LemonNewsStarter Lemon.News.Starter.dll
-lay App/Plugin/NewsStarter_1 011_LemonNews Lemon.News.exe Lemon.News.exe.config Lemon.Core.Client.Browser.dll
-lay App/Plugin/Statistic_1 013_LemonStatistic Lemon.Statistic.dll
-lay App/Service_1 014_ValteTiaShareServiceImpl "${SHARED[@]:1}" ValteTia.ShareService.Impl.dll ValteTia.ShareService.Impl.dll.config ValteTia.Updater.dll websocket-sharp.dll
+lay App/Plugin/NewsStarter_1 Lemon.News.Starter Lemon.News.Starter.dll
+lay App/Plugin/NewsStarter_1 Lemon.News Lemon.News.exe Lemon.News.exe.config Lemon.Core.Client.Browser.dll
+lay App/Plugin/Statistic_1 Lemon.Statistic Lemon.Statistic.dll
+lay App/Service_1 ValteTia.ShareService.Impl "${SHARED[@]:1}" ValteTia.ShareService.Impl.dll ValteTia.ShareService.Impl.dll.config ValteTia.Updater.dll websocket-sharp.dll
 lay LMService LMService LMService.exe LMService.exe.config
 # The browser engine stand-in, loaded by library name in place of node.dll and user32.
 mkdir -p out/stubs

@@ -22,10 +22,10 @@ start_web() {
 # Module/AccService rebuilt as version 1.0.1 (changed files) with its documentation file (an added file).
 make_release() {
   rm -rf .run/release && mkdir -p .run/release && cp -r out/App .run/release/App
-  dotnet build 004_LemonAccServiceImpl/Lemon.Acc.Service.Impl.csproj -c Release -p:Version=1.0.1 \
+  dotnet build Lemon.Acc.Service.Impl/Lemon.Acc.Service.Impl.csproj -c Release -p:Version=1.0.1 \
     -p:GenerateDocumentationFile=true -nologo -v q >/dev/null || return 1
   rm -rf .run/release/App/Module/AccService_* && mkdir -p .run/release/App/Module/AccService_2
-  cp 004_LemonAccServiceImpl/bin/Release/net48/Lemon.Acc.{Service.Impl.dll,Service.Impl.xml,Metadata.dll} .run/release/App/Module/AccService_2/
+  cp Lemon.Acc.Service.Impl/bin/Release/net48/Lemon.Acc.{Service.Impl.dll,Service.Impl.xml,Metadata.dll} .run/release/App/Module/AccService_2/
 }
 # What Lemon.News needs: the engine stand-in (out/stubs) and the files it writes and reads in .run/.
 news_env() {
