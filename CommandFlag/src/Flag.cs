@@ -35,7 +35,7 @@ namespace CommandFlag
                 value = item.Value;
                 return true;
             }
-            value = default(T); ;
+            value = default(T);
             return false;
         }
         /// <summary>

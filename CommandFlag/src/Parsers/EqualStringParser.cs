@@ -13,17 +13,17 @@ namespace CommandFlag.Parsers
 
         public object Parse(string arg)
         {
-            var ss = arg.Split('=');
-            var vv = "";
+            var parts = arg.Split('=');
+            var value = "";
             // Value is set only for exactly one '='; "a" and "a=b=c" get empty.
-            if (ss.Length == 2)
+            if (parts.Length == 2)
             {
-                vv = ss[1];
+                value = parts[1];
             }
             var flag = new FlagItem<string>()
             {
-                Name = ss[0].Trim(),
-                Value = vv.Trim()
+                Name = parts[0].Trim(),
+                Value = value.Trim()
             };
             return flag;
         }

@@ -17,16 +17,16 @@ namespace CommandFlag.Spliters
         {
             var replaced = input.Replace(@"//", "\0");
             Stack<string> stack = new Stack<string>();
-            int lastIndex = replaced.IndexOf('/');
-            int lastlast = 0;
+            int firstSlash = replaced.IndexOf('/');
+            int nextSlash = 0;
 
             // Text before the first slash is dropped.
-            string txt = replaced.Substring(lastIndex + 1);
+            string txt = replaced.Substring(firstSlash + 1);
 
-            while ((lastlast = txt.IndexOf('/')) > 0)
+            while ((nextSlash = txt.IndexOf('/')) > 0)
             {
-                stack.Push(txt.Substring(0, lastlast).Replace("\0", @"//"));
-                txt = txt.Substring(lastlast + 1);
+                stack.Push(txt.Substring(0, nextSlash).Replace("\0", @"//"));
+                txt = txt.Substring(nextSlash + 1);
             }
             if (txt.Length > 0)
             {
