@@ -18,10 +18,10 @@ namespace Lemon.Acc.AccountSetImporter.Bll
         public Dictionary<string, string> GetAccountSetList(BaseSqlHelperProvider sqlHelperProvider)
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
-            var sdata = $"select FDBName,FAcctName from t_ad_kdAccount_gl";
+            var sql = $"select FDBName,FAcctName from t_ad_kdAccount_gl";
             // This repoints the shared provider at AcctCtl, and it stays there for any later
             // GetSqlHelper call.
-            using (SqlDataReader dr = sqlHelperProvider.SetDataBase("AcctCtl").GetSqlHelper().ExecuteReader(sdata))
+            using (SqlDataReader dr = sqlHelperProvider.SetDataBase("AcctCtl").GetSqlHelper().ExecuteReader(sql))
             {
                 while (dr.Read())
                 {

@@ -8,6 +8,7 @@ using Ionic.Zip;
 using System.Windows;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
+using Lemon.Acc.AccountSetImporter.Consts;
 using Lemon.Acc.AccountSetImporter.Models;
 using Lemon.Acc.AccountSetImporter.Bll;
 
@@ -83,7 +84,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             #region 查询
 
             StringBuilder sb = new StringBuilder();
-            // Classes whose name contains '*' are skipped. The entry query at 108 uses the same
+            // Classes whose name contains '*' are skipped. The entry query below uses the same
             // filter, so entries only reference kept types.
             sb.Append("select FItemClassID,FName from t_ItemClass where FType=1 and FName not like '%*%'");
 
@@ -200,11 +201,11 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         AsubCode = ReturnStandardAsubCode(sdr[2].ToString()),
                         AsubName = sdr[3].ToString(),
                         AsubType = ReturnStandarAsubType(sdr[4].ToString()),
-                        Direction = Convert.ToInt32(sdr[5]) == -1 ? 2 : Convert.ToInt32(sdr[5]),
-                        AssisingAccounting = Convert.ToInt32(sdr[6]) > 0 ? 1 : 0,
+                        Direction = Convert.ToInt32(sdr[5]) == -1 ? Direction.贷方 : Convert.ToInt32(sdr[5]),
+                        AssisingAccounting = Convert.ToInt32(sdr[6]) > 0 ? AssisingAccounting.是 : AssisingAccounting.否,
                         QuantityAccounting = Convert.ToInt32(sdr[7]),
                         MeasureUnit = sdr[8].ToString() == "*" ? null : sdr[8].ToString(),
-                        ForeignCurrency = Convert.ToInt32(sdr[9]) == 1 ? 0 : 1,
+                        ForeignCurrency = Convert.ToInt32(sdr[9]) == 1 ? ForeignCurrency.否 : ForeignCurrency.是,
                         FCAdjust = Convert.ToInt32(sdr[10]),
                         Status = Convert.ToInt32(sdr[11]),
                         AsubLevel = Convert.ToInt32(sdr[12])
@@ -271,8 +272,8 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
         protected override (List<InitialBalance>, List<InitialBalance>) InitInitialBalance()
         {
-            List<InitialBalance> ibListAme1 = new List<InitialBalance>();
-            List<InitialBalance> ibListAme2 = new List<InitialBalance>();
+            List<InitialBalance> genIBList = new List<InitialBalance>();
+            List<InitialBalance> genAAIBList = new List<InitialBalance>();
 
             StringBuilder sb = new StringBuilder();
             sb.Append("select a.FAccountID,b.items,a.FCurrencyID, ");
@@ -282,8 +283,8 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             sb.Append("left join ( ");
             // Collapses the distinct item ids of each detail into one comma list, with STUFF
             // removing the leading comma. For example, items 5 and 9 give "5,9". The same subquery
-            // is used in all three balance reads and for voucher lines, so the strings compared at
-            // 355 and 468 line up.
+            // is used in all three balance reads and for voucher lines, so the item strings the
+            // quantity and voucher reads compare line up.
             sb.Append("select FDetailID,STUFF((select distinct ','+CONVERT(varchar(100),FItemID) from t_ItemDetailV where FDetailID=s.FDetailID for xml path('')),1,1,'') items ");
             sb.Append("from t_ItemDetailV s ");
             sb.Append("group by FDetailID ");
@@ -303,13 +304,13 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                     {
                         // Balances are stored debit-positive. Multiplying by -1 on
                         // credit-direction subjects turns a stored -500 into 500.
-                        int d = a.Direction == 2 ? -1 : 1;
+                        int d = a.Direction == Direction.贷方 ? -1 : 1;
 
-                        // An item list of "0" marks a subject-level row, which goes to ibListAme1.
-                        // Any other list is one auxiliary item combination and goes to ibListAme2.
+                        // An item list of "0" marks a subject-level row, which goes to genIBList.
+                        // Any other list is one auxiliary item combination and goes to genAAIBList.
                         if (sdr.GetString(1) != "0")
                         {
-                            ibListAme2.Add(new InitialBalance()
+                            genAAIBList.Add(new InitialBalance()
                             {
                                 AsubId = sdr.GetInt32(0),
                                 AAEIds = sdr.GetString(1),
@@ -326,7 +327,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         }
                         else
                         {
-                            ibListAme1.Add(new InitialBalance()
+                            genIBList.Add(new InitialBalance()
                             {
                                 AsubId = sdr.GetInt32(0),
                                 AAEIds = sdr.GetString(1),
@@ -373,13 +374,13 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                             // Quantities merge into the amount row with the same subject, item
                             // string and currency. When there is none, a row holding only
                             // quantities is added.
-                            InitialBalance n = ibListAme2.FirstOrDefault(m => m.AsubId == sdr.GetInt32(0)
+                            InitialBalance n = genAAIBList.FirstOrDefault(m => m.AsubId == sdr.GetInt32(0)
                                  && m.AAEIds == sdr.GetString(1)
                                  && m.FCId == sdr.GetInt32(2));
 
                             if (n == null)
                             {
-                                ibListAme2.Add(new InitialBalance()
+                                genAAIBList.Add(new InitialBalance()
                                 {
                                     AsubId = sdr.GetInt32(0),
                                     AAEIds = sdr.GetString(1),
@@ -400,13 +401,13 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         }
                         else
                         {
-                            InitialBalance n = ibListAme1.FirstOrDefault(m => m.AsubId == sdr.GetInt32(0)
+                            InitialBalance n = genIBList.FirstOrDefault(m => m.AsubId == sdr.GetInt32(0)
                                  && m.AAEIds == sdr.GetString(1)
                                  && m.FCId == sdr.GetInt32(2));
 
                             if (n == null)
                             {
-                                ibListAme1.Add(new InitialBalance()
+                                genIBList.Add(new InitialBalance()
                                 {
                                     AsubId = sdr.GetInt32(0),
                                     AAEIds = sdr.GetString(1),
@@ -459,7 +460,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         // Every period-1 voucher line on a known subject needs a subject-level
                         // balance row with the same currency, because First throws when none
                         // exists.
-                        InitialBalance c = ibListAme1.First(m => m.AsubId == sdr.GetInt32(0) && m.FCId == sdr.GetInt32(2));
+                        InitialBalance c = genIBList.First(m => m.AsubId == sdr.GetInt32(0) && m.FCId == sdr.GetInt32(2));
 
                         //科目本币余额
                         if (sdr.GetInt32(3) == 1)
@@ -476,7 +477,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         }
 
                         //科目本币期末余额
-                        if (a.Direction == 1)
+                        if (a.Direction == Direction.借方)
                         {
                             // Backs out the unposted period-1 movement, then rebuilds Total as
                             // Initial minus the net movement in the subject's own direction. For
@@ -498,7 +499,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
                         if (sdr.GetString(1) != "0")
                         {
-                            InitialBalance n = ibListAme2.First(m => m.AsubId == sdr.GetInt32(0)
+                            InitialBalance n = genAAIBList.First(m => m.AsubId == sdr.GetInt32(0)
                                 && m.AAEIds == sdr.GetString(1)
                                 && m.FCId == sdr.GetInt32(2));
 
@@ -517,7 +518,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                             }
 
                             //科目本币辅助核算期末余额
-                            if (a.Direction == 1)
+                            if (a.Direction == Direction.借方)
                             {
                                 n.Total = n.Initial - (n.Debit - n.Credit);
                                 n.TotalFC = n.InitialFC - (n.DebitFC - n.CreditFC);
@@ -536,12 +537,12 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
             #endregion
 
-            return (ibListAme1, ibListAme2);
+            return (genIBList, genAAIBList);
         }
 
         protected override List<Period> InitPeriod()
         {
-            List<Period> sbList = new List<Period>();
+            List<Period> voucherPeriods = new List<Period>();
 
             StringBuilder sb = new StringBuilder();
             // One row per period that holds vouchers, earliest first.
@@ -552,7 +553,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             {
                 while (sdr.Read())
                 {
-                    sbList.Add(new Period() { Year = sdr.GetInt32(0), SN = sdr.GetInt32(1), Status = 1 });
+                    voucherPeriods.Add(new Period() { Year = sdr.GetInt32(0), SN = sdr.GetInt32(1), Status = 1 });
                 }
             }
 
@@ -561,15 +562,15 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             //从第一张凭证开始执行
             int currentYear = accountSet.StartDate.Year;
 
-            if (sbList.Count > 0)
+            if (voucherPeriods.Count > 0)
             {
                 // The first year is that of the earliest voucher period.
-                currentYear = sbList[0].Year;
+                currentYear = voucherPeriods[0].Year;
 
                 //至少生成12个会计期间，超过12个则全部生成
-                for (int j = 1; j <= Math.Max(12, (sbList[sbList.Count - 1].Year - sbList[0].Year) * 12 + sbList[sbList.Count - 1].SN); j++)
+                for (int j = 1; j <= Math.Max(12, (voucherPeriods[voucherPeriods.Count - 1].Year - voucherPeriods[0].Year) * 12 + voucherPeriods[voucherPeriods.Count - 1].SN); j++)
                 {
-                    Period period = sbList.FirstOrDefault(m => m.SN == (j % 12 == 0 ? 12 : j % 12) && m.Year == currentYear);
+                    Period period = voucherPeriods.FirstOrDefault(m => m.SN == (j % 12 == 0 ? 12 : j % 12) && m.Year == currentYear);
 
                     if (period == null)
                     {
@@ -669,7 +670,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             sb.Append("from t_ItemDetailV s ");
             sb.Append("group by FDetailID ");
             sb.Append(") b ");
-            // Details with id 0 get no item list. At 666 that becomes an empty string, so no
+            // Details with id 0 get no item list. AAEIds then becomes an empty string, so no
             // auxiliary rows are added.
             sb.Append("on a.FDetailID=b.FDetailID and a.FDetailID<>0 ");
             sb.Append("order by (select FYear*100+FPeriod from t_Voucher v where v.FVoucherID=a.FVoucherID),FVoucherID,FEntryID");
@@ -677,33 +678,33 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             using (SqlDataReader sdr = _sqlHelperProvider.GetSqlHelper().ExecuteReader(
                 sb.ToString()))
             {
-                int i = 1;
+                int entryId = 1;
 
-                int j = 0;
+                int periodId = 0;
                 while (sdr.Read())
                 {
                     // The line counter restarts only when the period changes, and the rows come
                     // ordered by period. Lines are therefore numbered straight through all vouchers
                     // of one period in FVoucherID order.
                     // For example, two vouchers with two lines each give 1,2,3,4.
-                    if (j != vList.First(m => m.VId == sdr.GetInt32(0)).PId)
+                    if (periodId != vList.First(m => m.VId == sdr.GetInt32(0)).PId)
                     {
-                        i = 1;
-                        j = vList.First(m => m.VId == sdr.GetInt32(0)).PId;
+                        entryId = 1;
+                        periodId = vList.First(m => m.VId == sdr.GetInt32(0)).PId;
                     }
 
                     VoucherEntry ve = new VoucherEntry()
                     {
-                        PId = j,
+                        PId = periodId,
                         VId = sdr.GetInt32(0),
-                        VEId = i,
+                        VEId = entryId,
                         Description = sdr.IsDBNull(1) ? "空摘要" : sdr.GetString(1),
                         AsubId = sdr.GetInt32(2),
                         Debit = Convert.ToInt32(sdr[3]) == 1 ? Convert.ToDouble(sdr[4]) : 0,
                         Credit = Convert.ToInt32(sdr[3]) == 1 ? 0 : Convert.ToDouble(sdr[4]),
                         Quantity = Convert.ToDouble(sdr[5]),
                         Price = Convert.ToDouble(sdr[6]),
-                        ForeignCurrency = sdr.GetInt32(7) == 1 ? 0 : 1,
+                        ForeignCurrency = sdr.GetInt32(7) == 1 ? ForeignCurrency.否 : ForeignCurrency.是,
                         FCId = sdr.GetInt32(7),
                         FCRate = sdr.GetInt32(7) == 1 ? 0 : Convert.ToDouble(sdr[8]),
                         FCAmount = Convert.ToDouble(sdr[9]),
@@ -736,9 +737,9 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
                             aaList.Add(new AssistingAccounting()
                             {
-                                PId = j,
+                                PId = periodId,
                                 VId = sdr.GetInt32(0),
-                                VEId = i,
+                                VEId = entryId,
                                 AsubId = sdr.GetInt32(2),
                                 AATId = aatId,
                                 AAEId = int.Parse(aaeId)
@@ -746,7 +747,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
                         }
                     }
 
-                    i++;
+                    entryId++;
                 }
             }
 
@@ -781,8 +782,8 @@ namespace Lemon.Acc.AccountSetImporter.Bll
 
         protected override AsubType ReturnStandarAsubType(string asubType)
         {
-            // int.Parse throws on an empty or non-numeric class. Every account read at 184
-            // therefore needs a group row with a class id.
+            // int.Parse throws on an empty or non-numeric class. Every account InitAccountSubject
+            // reads therefore needs a group row with a class id.
             switch (int.Parse(asubType))
             {
                 case 1:

@@ -27,7 +27,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             // The earliest period whose bflag is 0 is taken as the current one. If no row matches,
             // every period of the start year is closed.
             cmdText.Append("select top 1 iperiod from GL_mend where bflag=0 order by iperiod");
-            var currour = _sqlHelperProvider.GetSqlHelper().ExecuteScalar(cmdText.ToString());
+            var currentPeriod = _sqlHelperProvider.GetSqlHelper().ExecuteScalar(cmdText.ToString());
             cmdText.Clear();
             cmdText.Append("select cValue from AccInformation where cSysID='GL' and cID=01");
             // The start date is held as text in AccInformation and parsed with the current
@@ -35,7 +35,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             accountSet.StartDate = Convert.ToDateTime(_sqlHelperProvider.GetSqlHelper().ExecuteScalar(cmdText.ToString()));
             // With no unclosed period the books are treated as rolled into period 1 of the
             // following year.
-            if (currour == null)
+            if (currentPeriod == null)
             {
                 accountSet.CurrentYear = accountSet.StartDate.Year + 1;
                 accountSet.CurrentSn = 1;
@@ -43,7 +43,7 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             else 
             {
                 accountSet.CurrentYear = accountSet.StartDate.Year;
-                accountSet.CurrentSn = Convert.ToInt32(currour); 
+                accountSet.CurrentSn = Convert.ToInt32(currentPeriod); 
             }
             cmdText.Clear();
             cmdText.Append("use UFSystem select cAcc_Name from UA_Account where cAcc_Id=@AccId");
@@ -413,26 +413,26 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             // Each subject-level opening row copies its debit, credit and quantity movements onto
             // the first assisting-accounting row of the same subject; other assisting rows of that
             // subject keep their own values.
-            foreach (var genFC in genIBList)
+            foreach (var genIB in genIBList)
             {
-                var genAAFC=genAAIBList.FirstOrDefault(m => m.AsubId == genFC.AsubId);
-                if(genAAFC!=null)
+                var genAAIB=genAAIBList.FirstOrDefault(m => m.AsubId == genIB.AsubId);
+                if(genAAIB!=null)
                 {
-                    var asub = asubList.First(m => m.AsubId == genAAFC.AsubId);
-                    genAAFC.Debit = genFC.Debit;
-                    genAAFC.Credit = genFC.Credit;
-                    genAAFC.DebitFC = genFC.DebitFC;
-                    genAAFC.CreditFC = genFC.CreditFC;
-                    genAAFC.DebitQut = genFC.DebitQut;
-                    genAAFC.CreditQut = genFC.CreditQut;
+                    var asub = asubList.First(m => m.AsubId == genAAIB.AsubId);
+                    genAAIB.Debit = genIB.Debit;
+                    genAAIB.Credit = genIB.Credit;
+                    genAAIB.DebitFC = genIB.DebitFC;
+                    genAAIB.CreditFC = genIB.CreditFC;
+                    genAAIB.DebitQut = genIB.DebitQut;
+                    genAAIB.CreditQut = genIB.CreditQut;
                     // Only debit-direction subjects get their totals recomputed, as Initial -
                     // Debit + Credit: Initial 100, Debit 30, Credit 10 gives 80. Credit-direction
                     // rows keep the totals read from GL_accass.
                     if (asub.Direction == Direction.借方)
                     {
-                        genAAFC.Total = genAAFC.Initial - genAAFC.Debit + genAAFC.Credit;
-                        genAAFC.TotalFC = genAAFC.InitialFC - genAAFC.DebitFC + genAAFC.CreditFC;
-                        genAAFC.TotalQut = genAAFC.InitialQut - genAAFC.DebitQut + genAAFC.CreditQut;
+                        genAAIB.Total = genAAIB.Initial - genAAIB.Debit + genAAIB.Credit;
+                        genAAIB.TotalFC = genAAIB.InitialFC - genAAIB.DebitFC + genAAIB.CreditFC;
+                        genAAIB.TotalQut = genAAIB.InitialQut - genAAIB.DebitQut + genAAIB.CreditQut;
                     }
                 }
             }
@@ -455,13 +455,13 @@ namespace Lemon.Acc.AccountSetImporter.Bll
             }
             var cmdText = new StringBuilder();
             cmdText.Append("select top 1 iperiod from GL_mend where bflag=0 order by iperiod");
-            var currour = _sqlHelperProvider.GetSqlHelper().ExecuteScalar(cmdText.ToString());
-            if (currour != null)
+            var currentPeriod = _sqlHelperProvider.GetSqlHelper().ExecuteScalar(cmdText.ToString());
+            if (currentPeriod != null)
             {
                 // The list index is the period number minus one. Status 1 runs from the start
                 // month through the first unclosed period inclusive: with a start in March and an
                 // open period of 6, periods 3 to 6 are marked.
-                for(var i=accountSet.StartDate.Month - 1;i<Convert.ToInt32(currour);i++)
+                for(var i=accountSet.StartDate.Month - 1;i<Convert.ToInt32(currentPeriod);i++)
                 {
                     pList[i].Status = 1;
                 }
