@@ -15,7 +15,7 @@ namespace Lemon.Acc.UI.ViewModel
         /// <summary>
         /// One instance shared by the whole process; every sender and handler must use it.
         /// </summary>
-        public static JsFuntionsModel Instance = new Lazy<JsFuntionsModel>(() => new JsFuntionsModel()).Value;
+        public static JsFuntionsModel Instance = new JsFuntionsModel();
         private Subject<JsParamsModel> _subject;
         private JsFuntionsModel()
         {

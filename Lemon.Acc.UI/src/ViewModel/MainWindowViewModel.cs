@@ -130,10 +130,10 @@ namespace Lemon.Acc.UI.ViewModel
             });
 
             ShowAboutCommand = new RelayCommand(() =>
-           {
-               OptionLayout optionLayout = new OptionLayout(new About(), 520, 320);
-               optionLayout.ShowDialog();
-           });
+            {
+                OptionLayout optionLayout = new OptionLayout(new About(), 520, 320);
+                optionLayout.ShowDialog();
+            });
 
             ShowSettingsCommand = new RelayCommand(() =>
             {

@@ -71,8 +71,7 @@ namespace Lemon.Acc.UI.ViewModel
                 return false;
             }
 
-            var ok = ClientEnvironment.Refresh(accountCtx);
-            return ok;
+            return ClientEnvironment.Refresh(accountCtx);
         }
 
         /// <summary>

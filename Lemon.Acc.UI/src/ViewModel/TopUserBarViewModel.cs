@@ -38,8 +38,8 @@ namespace Lemon.Acc.UI.ViewModel
             var userCtx = ClientEnvironment.Get<UserContext>();
             UserName = userCtx.User.UserName;
 
-            var bitmap = Convert.FromBase64String(userCtx.User.ExtraData["HeadImg"]);
-            HeadImg = ByteArrayToBitmapImage(bitmap);
+            var headImg = Convert.FromBase64String(userCtx.User.ExtraData["HeadImg"]);
+            HeadImg = ByteArrayToBitmapImage(headImg);
         }
 
         /// <summary>
