@@ -9,15 +9,10 @@ namespace Lemon.Account.Service
     /// </summary>
     public enum LoginStatus
     {
-        Ok = 1,
-        Error = 2,
-        PasswordOrUserName=4,
-        VerifyCode=8,
-        // The names SignInManager returns.
-        Success = Ok,
-        NetworkError = Error,
-        UserInvalid = PasswordOrUserName,
-        AuthCodeInvalid = VerifyCode
+        Success = 1,
+        NetworkError = 2,
+        UserInvalid=4,
+        AuthCodeInvalid=8
     }
     public interface ISignInManager
     {
