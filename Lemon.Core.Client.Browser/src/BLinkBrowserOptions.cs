@@ -46,10 +46,10 @@ namespace Lemon.Core.Client.Browser
             // With no host callback, opens a separate unowned 1366x768 pop-up, loads the URL,
             // shows it, then centers it. Nothing keeps the returned handle, so this class never
             // closes or frees these windows.
-            IntPtr _bWindow = BlinkBrowserPInvoke.wkeCreateWebWindow(wkeWindowType.WKE_WINDOW_TYPE_POPUP, IntPtr.Zero, 0, 0, 1366, 768);
-            BlinkBrowserPInvoke.wkeLoadURLW(_bWindow, url);
-            BlinkBrowserPInvoke.wkeShowWindow(_bWindow, true);
-            BlinkBrowserPInvoke.wkeMoveToCenter(_bWindow);
+            IntPtr popupWindow = BlinkBrowserPInvoke.wkeCreateWebWindow(wkeWindowType.WKE_WINDOW_TYPE_POPUP, IntPtr.Zero, 0, 0, 1366, 768);
+            BlinkBrowserPInvoke.wkeLoadURLW(popupWindow, url);
+            BlinkBrowserPInvoke.wkeShowWindow(popupWindow, true);
+            BlinkBrowserPInvoke.wkeMoveToCenter(popupWindow);
         };
     }
 }

@@ -71,11 +71,11 @@ namespace Lemon.Core.Client.Browser
             BlinkBrowserPInvoke.wkeSetCookieJarPath(_currentBWindow, cookiePath);
 
             // 设置 User-Agent
-            var _userAgent = Marshal.PtrToStringAnsi(BlinkBrowserPInvoke.wkeGetUserAgent(_currentBWindow));
+            var userAgent = Marshal.PtrToStringAnsi(BlinkBrowserPInvoke.wkeGetUserAgent(_currentBWindow));
             // AppendUserAgent must be non-null. Each part follows a space, so {"A","B"} adds " A B"
             // to the engine's default string.
-            _userAgent += string.Concat(_options.AppendUserAgent.Select(part => " " + part));
-            BlinkBrowserPInvoke.wkeSetUserAgentW(_currentBWindow, _userAgent);
+            userAgent += string.Concat(_options.AppendUserAgent.Select(part => " " + part));
+            BlinkBrowserPInvoke.wkeSetUserAgentW(_currentBWindow, userAgent);
 
             //初始化默认的JS事件
             _closeApp = new wkeJsNativeFunction(delegate (IntPtr es, IntPtr param)
@@ -119,8 +119,7 @@ namespace Lemon.Core.Client.Browser
         public JsValue InvokeJSW(string js)
         {
             // A script that must yield a value uses an explicit return, as the HTML getter does.
-            JsValue jsResult = new JsValue(BlinkBrowserPInvoke.wkeRunJSW(_currentBWindow, js), BlinkBrowserPInvoke.wkeGlobalExec(_currentBWindow));
-            return jsResult;
+            return new JsValue(BlinkBrowserPInvoke.wkeRunJSW(_currentBWindow, js), BlinkBrowserPInvoke.wkeGlobalExec(_currentBWindow));
         }
 
         /// <summary>
