@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace Lemon.Core.Client.Http
 {
     [Export("Json", typeof(IRemoteModelSerializer<string>))]
-    public partial class JsonSerializer : IRemoteModelSerializer<string>
+    public class JsonSerializer : IRemoteModelSerializer<string>
     {
         /// <summary>
         /// Camel-case naming applies when writing JSON; on reading, Newtonsoft still matches
@@ -20,7 +20,7 @@ namespace Lemon.Core.Client.Http
         public Task<T> DeSerializeAsync<T>(string obj)
         {
             // Runs synchronously; the Task only satisfies the async interface.
-            return Task.FromResult(JsonConvert.DeserializeObject<T>(obj.ToString(),_serializerSettings));
+            return Task.FromResult(JsonConvert.DeserializeObject<T>(obj,_serializerSettings));
         }
     }
 }

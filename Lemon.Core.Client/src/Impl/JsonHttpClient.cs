@@ -204,7 +204,6 @@ namespace Lemon.Core.Client.Impl
             }
 
             using (httpClient)
-            using (var form = new MultipartFormDataContent())
             {
                 // Must be set before this client sends anything; HttpClient rejects timeout
                 // changes after its first request.
