@@ -15,8 +15,6 @@ namespace Lemon.News
 
         static void Main(string[] args)
         {
-
-
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
@@ -43,8 +41,7 @@ namespace Lemon.News
             var userAgents = ConfigurationManager.AppSettings["appendUserAgent"].Split('|');
             Func<int, int> getRectangle = (index) => int.Parse(rectangleByStr[index]);
 
-            _bw = new BlinkBrowserWindow(new
-                BLinkBrowserOptions
+            _bw = new BlinkBrowserWindow(new BLinkBrowserOptions
             {
                 HostWinHandle = WindowsApi.GetForegroundWindow(),
                 WinTitle = "会计头条",
@@ -55,7 +52,7 @@ namespace Lemon.News
                     Application.Exit();
                 },
                 WindowRect = new Rectangle(getRectangle(0), getRectangle(1), getRectangle(2), getRectangle(3)),
-                OnCreateViewCallback = new Action<wkeNavigationType, string>((t, url) =>
+                OnCreateViewCallback = (t, url) =>
                 {
                     // Only absolute http and https links go to the default browser; any other link
                     // is dropped.
@@ -65,18 +62,17 @@ namespace Lemon.News
                     {
                         Process.Start(target.AbsoluteUri);
                     }
-                })
-
+                }
             });
 
             _bw.LoadUrl(configUrl);
 
             // Application.Exit from the close callback raises this, so the browser shuts down with
             // the app.
-            Application.ApplicationExit += new EventHandler((s, e) =>
+            Application.ApplicationExit += (s, e) =>
             {
                 _bw.Exit();
-            });
+            };
 
             // No main form, so the loop runs until Application.Exit.
             Application.Run();
