@@ -11,8 +11,6 @@ namespace Lemon.News.Starter
     [Export(typeof(IBootstrap))]
     [ExportMetadata("Order", 2000)]
     [ExportMetadata("Name", "NewsClient")]
-
-
     public class Starter : IBootstrap
     {
         private Process _process = new Process();
