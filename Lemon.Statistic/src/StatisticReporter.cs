@@ -35,7 +35,7 @@ namespace Lemon.Statistic
                 // The server address is read from the ServerConfig settings on every send.
                 var statistic = _configure.Get("statistic.statisticSrv");
 
-                var option = Core.Client.Http.HttpClientRequestOptions.Empty;
+                var option = HttpClientRequestOptions.Empty;
                 option.Body = new Dictionary<string, string>()
                 {
                     {"DeviceId",deviceInfo.DeviceId},
@@ -44,7 +44,7 @@ namespace Lemon.Statistic
                     {"Content",msg },
                 };
 
-                var result = _httpClient.PostAsync<object>(statistic, option).Result;
+                _httpClient.PostAsync<object>(statistic, option).Wait();
             }).ConfigureAwait(false);
         }
     }
