@@ -12,13 +12,13 @@ namespace ValteTia.ShareService.Impl
         private WebSocketServer _webSocketServer;
         public LMWebSocketServer()
         {
-             _webSocketServer = new WebSocketServer("ws://localhost:8888");
+            _webSocketServer = new WebSocketServer("ws://localhost:8888");
             _webSocketServer.KeepClean = true;
             _webSocketServer.AddWebSocketService<WsApiActionHandler>("/chl");
             RouteTable.Map(() =>{
-                 return AppDomain.CurrentDomain.GetAssemblies().Where(i => i.FullName.StartsWith("ValteTia.ShareService")).SelectMany(a => {
-                     return a.GetTypes().Where(t => t.IsClass && !t.IsAbstract && t.FullName.EndsWith("controller",System.StringComparison.OrdinalIgnoreCase));
-                    }).Select(c => Activator.CreateInstance(c) as WsApiController).ToDictionary(c => c.GetType().Name.Replace("Controller", ""));
+                return AppDomain.CurrentDomain.GetAssemblies().Where(i => i.FullName.StartsWith("ValteTia.ShareService")).SelectMany(a => {
+                    return a.GetTypes().Where(t => t.IsClass && !t.IsAbstract && t.FullName.EndsWith("controller",System.StringComparison.OrdinalIgnoreCase));
+                }).Select(c => Activator.CreateInstance(c) as WsApiController).ToDictionary(c => c.GetType().Name.Replace("Controller", ""));
             });
         }
 

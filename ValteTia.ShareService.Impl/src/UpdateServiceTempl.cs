@@ -150,11 +150,11 @@ namespace ValteTia.ShareService.Impl
 
         protected string GetConfig(string key, string[] configs)
         {
-            var uriStr = configs.Where(c => c.StartsWith(key, StringComparison.InvariantCultureIgnoreCase))
+            var pair = configs.Where(c => c.StartsWith(key, StringComparison.InvariantCultureIgnoreCase))
                 .FirstOrDefault()?.Split('=');
-            if (uriStr != null && uriStr.Length == 2)
+            if (pair != null && pair.Length == 2)
             {
-                return uriStr[1];
+                return pair[1];
             }
 
             return string.Empty;

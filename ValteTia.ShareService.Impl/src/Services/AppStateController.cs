@@ -1,5 +1,4 @@
 using Lemon.Core.Client.Http;
-using WsAction = System.String;
 using ValteTia.ShareService.Impl;
 using ValteTia.Updater;
 using System;
@@ -18,43 +17,44 @@ namespace ValteTia.ShareService.Impl.Services
 
         public void LineOn(string name)
         {
-            try { 
-            LogManager.Instance.Debug($"client lineon :{name}-{DateTime.Now}");
-            var client = new Client { Id = Context.Id, OrginalName = name,Send = Context.Send};
-            Client autoClient;
-            if (_clientManager.TryGet(client.AppInstanceName, out autoClient))
+            try
             {
-                    if (Context.SessionManager.InactiveIDs.Contains(autoClient.Id) || !Context.SessionManager.PingTo(autoClient.Id))
+                LogManager.Instance.Debug($"client lineon :{name}-{DateTime.Now}");
+                var client = new Client { Id = Context.Id, OrginalName = name,Send = Context.Send};
+                Client existingClient;
+                if (_clientManager.TryGet(client.AppInstanceName, out existingClient))
+                {
+                    if (Context.SessionManager.InactiveIDs.Contains(existingClient.Id) || !Context.SessionManager.PingTo(existingClient.Id))
                     {
-                        _clientManager.RemoveClient(autoClient.OrginalName);
+                        _clientManager.RemoveClient(existingClient.OrginalName);
                     }
-
-                    else {  
-                if (client.StartUri == autoClient.StartUri)
-                {
-                    Context.Send(this.Ok("Close://App"));
-                        System.Threading.Thread.Sleep(200);
-                    autoClient.Send(this.Ok("Show://" + client.Uri.Host));
-                }
-                else
-                {
-                    autoClient.Send(this.Ok(client.StartUri ?? ""));
-                }
-                return;
+                    else
+                    {
+                        if (client.StartUri == existingClient.StartUri)
+                        {
+                            Context.Send(this.Ok("Close://App"));
+                            System.Threading.Thread.Sleep(200);
+                            existingClient.Send(this.Ok("Show://" + client.Uri.Host));
+                        }
+                        else
+                        {
+                            existingClient.Send(this.Ok(client.StartUri ?? ""));
+                        }
+                        return;
                     }
-            }
+                }
 
-            if (_clientManager.TryAddClient(client))
-            {
-                Context.Send(this.Ok(client.StartUri ?? ""));
+                if (_clientManager.TryAddClient(client))
+                {
+                    Context.Send(this.Ok(client.StartUri ?? ""));
+                }
             }
-        }
             catch (Exception ex)
             {
                 _clientManager.Clear();
                 Context.Send(this.Ok("Close://App"));
             }
-    }
+        }
 
         public void Broadcast(string msg)
         {

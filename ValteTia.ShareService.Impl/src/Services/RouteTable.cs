@@ -12,8 +12,8 @@ namespace ValteTia.ShareService.Impl.Services
 
         public static void Map(Func<IDictionary<string,WsApiController>> factory)
         {
-            var cons = factory();
-            _routers = _routers.Concat(cons).ToDictionary(k => k.Key, v => v.Value, StringComparer.OrdinalIgnoreCase);
+            var controllers = factory();
+            _routers = _routers.Concat(controllers).ToDictionary(k => k.Key, v => v.Value, StringComparer.OrdinalIgnoreCase);
         }
 
         public static bool TryGetController(string path, out WsApiController controller)

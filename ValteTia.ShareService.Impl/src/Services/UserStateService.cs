@@ -1,5 +1,4 @@
 using Lemon.Core.Client.Http;
-using WsAction = System.String;
 using ValteTia.ShareService.Impl;
 using ValteTia.Updater;
 using System;

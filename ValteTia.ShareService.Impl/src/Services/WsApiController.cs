@@ -14,9 +14,9 @@ namespace ValteTia.ShareService.Impl.Services
     {
         private Dictionary<string, MethodInfo> _actions;
         protected WsContext Context { get; private set; } 
-        public  WsApiController()
+        public WsApiController()
         {
-             _actions = GetType().GetTypeInfo().DeclaredMethods.ToDictionary(t => t.Name, StringComparer.OrdinalIgnoreCase);
+            _actions = GetType().GetTypeInfo().DeclaredMethods.ToDictionary(t => t.Name, StringComparer.OrdinalIgnoreCase);
         }
 
         public string Ok(string data)
