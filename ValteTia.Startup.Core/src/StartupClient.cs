@@ -50,7 +50,7 @@ namespace ValteTia.Startup.Core
         public void OnStartup(string commandLine)
         {
             // NLoger
-            _logger = new ValteTia.Startup.Core.Logger.NLogger();
+            _logger = new NLogger();
             // Config must load before any GetConfigOrError call. A load failure ends start-up.
             InitConfig();
             // Failures reading device details are logged and swallowed, so start-up goes on
@@ -68,11 +68,11 @@ namespace ValteTia.Startup.Core
             // StartUri must exist in config even when the command line supplies one, since this
             // throws first.
             _startUri = GetConfigOrError("StartUri");
-            CommandFlag.Flag flag;
+            Flag flag;
             string uri;
             // A StartUri flag on the command line overrides the configured value. If parsing fails
             // or the flag is absent, the config value stays.
-            if (CommandFlag.Flag.TryParse(commandLine, out flag) && flag.TryGet<string>("StartUri", out uri))
+            if (Flag.TryParse(commandLine, out flag) && flag.TryGet<string>("StartUri", out uri))
             {
                 _startUri = uri;
             }
@@ -132,10 +132,10 @@ namespace ValteTia.Startup.Core
         private string GetConfigOrError(string key)
         {
             // Null only for a missing key or value. An empty string passes.
-            var constring = _config.AppSettings.Settings[key]?.Value?.ToString();
-            if (constring == null) throw new ConfigurationErrorsException(key);
+            var value = _config.AppSettings.Settings[key]?.Value;
+            if (value == null) throw new ConfigurationErrorsException(key);
 
-            return constring;
+            return value;
         }
 
         private void InitConfig()
@@ -168,14 +168,12 @@ namespace ValteTia.Startup.Core
 
         private void RegisterCoreImpl(LMContainerBuilder builder)
         {
-            var catg = GetAbsPathByConfigKey("Core");
-            builder.UseCatalog(catg);
+            builder.UseCatalog(GetAbsPathByConfigKey("Core"));
         }
 
         void RegisterConfig(LMContainerBuilder builder)
         {
-            var ccg = GetAbsPathByConfigKey("config");
-            builder.UseCatalog(ccg);
+            builder.UseCatalog(GetAbsPathByConfigKey("config"));
         }
         void RegisterModules(LMContainerBuilder builder)
         {
@@ -183,10 +181,10 @@ namespace ValteTia.Startup.Core
         }
         void RegisterPlugin(LMContainerBuilder builder)
         {
-            var ps = GetAbsPathWithSubDirectoryByConfigKey(GetAbsPath("Plugin"), true);
+            var plugins = GetAbsPathWithSubDirectoryByConfigKey(GetAbsPath("Plugin"), true);
             // Null means the plugin root folder does not exist, so plugins are optional.
-            if (ps == null) return;
-            ps.ToList().ForEach(sd => builder.UseCatalog(sd));
+            if (plugins == null) return;
+            plugins.ToList().ForEach(sd => builder.UseCatalog(sd));
         }
         DirectoryCatalog GetAbsPathByConfigKey(string path)
         {
@@ -194,9 +192,7 @@ namespace ValteTia.Startup.Core
             {
                 throw new ArgumentNullException("模块" + path + "没有配置");
             }
-            var c = new DirectoryCatalog(GetAbsPath(path));
-
-            return c;
+            return new DirectoryCatalog(GetAbsPath(path));
         }
         string GetAbsPath(string moduleName)
         {
@@ -224,8 +220,7 @@ namespace ValteTia.Startup.Core
                 .GetDirectories(moduleRootPath)
                 .Select(p => new DirectoryInfo(p))
                 .GroupBy(pi => pi.Name.Split('_')[0])
-                .Select(pgis => pgis.OrderByDescending(pi => pi.Name).FirstOrDefault())
-                ;
+                .Select(group => group.OrderByDescending(pi => pi.Name).FirstOrDefault());
             // Lazy: catalogs are created only when the result is enumerated.
             return latest.Select(pi => new DirectoryCatalog(pi.FullName));
         }
@@ -243,12 +238,12 @@ namespace ValteTia.Startup.Core
                 {
                     _logger.Info("关闭主进程");
                     _isLineOn = false;
-                    _eventBus.OnNext((AppLifeEventBusUri)"Close://App");
+                    _eventBus.OnNext("Close://App");
                     _logger.Info("关闭主进程完成");
                 }
                 else
                 {
-                    _eventBus.OnNext((AppLifeEventBusUri)r.Data);
+                    _eventBus.OnNext(r.Data);
                 }
             });
             // Both handlers attach before Connect so the open or error raised during Connect is
@@ -267,7 +262,7 @@ namespace ValteTia.Startup.Core
             {
                 // Without the hub, the start URI goes straight to the local bus so the client
                 // still starts.
-                _eventBus.OnNext((AppLifeEventBusUri)_startUri);
+                _eventBus.OnNext(_startUri);
             });
             _webSocketAppStateService.Connect();
 
@@ -276,9 +271,9 @@ namespace ValteTia.Startup.Core
             _eventBus.ObserveOnDispatcher()
             .Subscribe(m =>
             {
-                if (m == (AppLifeEventBusUri)"close://app") quitApp();
+                if (m == "close://app") quitApp();
                 // Closing events quit only when isAppQuiting returns true.
-                if (m.Scheme.Equals("Closing", StringComparison.OrdinalIgnoreCase) && isAppQuiting() == true)
+                if (m.Scheme.Equals("Closing", StringComparison.OrdinalIgnoreCase) && isAppQuiting())
                 {
                     quitApp();
                 }

@@ -15,14 +15,14 @@ namespace ValteTia.Startup.Core.WsService
         public static IDisposable Done(this IObservable<(bool flag, string message)> observable, Action<string> action)
         {
             return observable
-                .Where(a => a.flag == true)
+                .Where(a => a.flag)
                 .Select(a => a.message)
                 .Subscribe(action);
         }
         public static IDisposable Error(this IObservable<(bool flag, string message)> observable, Action<string> action)
         {
             return observable
-               .Where(a => a.flag == false)
+               .Where(a => !a.flag)
                .Select(a => a.message)
                .Subscribe(action);
         }
@@ -101,9 +101,6 @@ namespace ValteTia.Startup.Core.WsService
                     return t;
                 }
                 return null;
-
-
-
             })
             .Where(t => t != null && t.Success)
             .Subscribe(r =>
@@ -173,10 +170,10 @@ namespace ValteTia.Startup.Core.WsService
             // that subscribes after a quick reply still gets it. The stream never completes by
             // itself.
             var id = Guid.NewGuid().ToString("n");
-            var t = _callbacks.Where(r => r.CallbackId == id).Select(r => r.Data.ToLower()).Replay();
-            t.Connect();
+            var replies = _callbacks.Where(r => r.CallbackId == id).Select(r => r.Data.ToLower()).Replay();
+            replies.Connect();
             execute(id);
-            return t;
+            return replies;
         }
 
     }
