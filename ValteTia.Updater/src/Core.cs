@@ -167,11 +167,11 @@ namespace ValteTia.Updater
             CreateTempDir();
 
             LogManager.Instance.Debug("update download start");
-            var resOne = DownloadFilesAsync();
+            var downloaded = DownloadFilesAsync();
             LogManager.Instance.Debug("update copy current start");
-            var resTwo = CopyCurrentToTempAsync();
+            var copied = CopyCurrentToTempAsync();
             LogManager.Instance.Debug("update prepare ok");
-            if (resOne && resTwo)
+            if (downloaded && copied)
             {
                 LogManager.Instance.Debug("update merge start");
                 if (MergeFiles())
@@ -212,20 +212,20 @@ namespace ValteTia.Updater
         /// <returns></returns>
         private bool MoveToWorkingSpace()
         {
-            DoUpdateForSpencilModuleCondition(mi => {              
+            ForEachUpdatedModule(mi => {              
                 //新的目录不一样了----
-                var NewModuleRootPath = Path.Combine(_workspace, mi.ModuleName + "_" + DateTime.Now.ToString("yyyyMMddHHmm"));
-                if (!Directory.Exists(NewModuleRootPath))
+                var newModuleRootPath = Path.Combine(_workspace, mi.ModuleName + "_" + DateTime.Now.ToString("yyyyMMddHHmm"));
+                if (!Directory.Exists(newModuleRootPath))
                 {
-                    Directory.CreateDirectory(NewModuleRootPath);
+                    Directory.CreateDirectory(newModuleRootPath);
                 }
                 try
                 {
-                    CopyAllDirTo(Path.Combine(_tempDirName, mi.ModuleName), NewModuleRootPath);
+                    CopyAllDirTo(Path.Combine(_tempDirName, mi.ModuleName), newModuleRootPath);
                 }
                 catch (Exception)
                 {
-                    Directory.Delete(NewModuleRootPath, true);
+                    Directory.Delete(newModuleRootPath, true);
                     throw;
                 }
 
@@ -261,7 +261,7 @@ namespace ValteTia.Updater
             LogManager.Instance.Debug("start copy");
 
 
-            DoUpdateForSpencilModuleCondition(mi=> {
+            ForEachUpdatedModule(mi=> {
 
                 var sourceFullPath = GetFullPath(_workspace, mi.ModuleName);
                 var destFullPath = Path.Combine(_tempDirName, mi.ModuleName);
@@ -296,19 +296,19 @@ namespace ValteTia.Updater
         private string GetFullPath(string workspace, string moduleName) {
             try
             {
-                var uppers = moduleName.Split(new char[] { Path.DirectorySeparatorChar });
-                var upPath = "";
+                var segments = moduleName.Split(new char[] { Path.DirectorySeparatorChar });
+                var parentPath = "";
                 var mName = "";
-                if (uppers.Length == 1)
+                if (segments.Length == 1)
                 {
-                    upPath = workspace;
-                    mName = uppers[0];
+                    parentPath = workspace;
+                    mName = segments[0];
                 }
                 else {
-                    upPath = Path.Combine(workspace, string.Join(Path.DirectorySeparatorChar.ToString(), uppers.Take(uppers.Length - 1).ToArray()));
-                    mName = uppers[uppers.Length - 1];
+                    parentPath = Path.Combine(workspace, string.Join(Path.DirectorySeparatorChar.ToString(), segments.Take(segments.Length - 1).ToArray()));
+                    mName = segments[segments.Length - 1];
                 }
-                return Directory.GetDirectories(upPath).Select(p => new DirectoryInfo(p))
+                return Directory.GetDirectories(parentPath).Select(p => new DirectoryInfo(p))
                     .Where(di => di.Name.Split('_')[0].Equals(mName, StringComparison.OrdinalIgnoreCase)).OrderByDescending(di => di.Name)
                     .FirstOrDefault()?.FullName;
             }
@@ -321,7 +321,7 @@ namespace ValteTia.Updater
 
         }
 
-        private void DoUpdateForSpencilModuleCondition(Action<ModuleItem> execute) {
+        private void ForEachUpdatedModule(Action<ModuleItem> execute) {
 
             var modules = _manifestFileName.Select(m => new ModuleItem(m)).ToList();
             foreach (var mi in modules)
@@ -456,21 +456,14 @@ namespace ValteTia.Updater
                    
                     
                 }
-                try
+                foreach (string subDir in subDirs)
                 {
-                    foreach (string subDir in subDirs)
+                    string newDir = targetRoot + GetRelativePath(subDir, root);
+                    if (!Directory.Exists(newDir))
                     {
-                        string newDir = targetRoot + GetRelativePath(subDir, root);
-                        if (!Directory.Exists(newDir))
-                        {
-                            Directory.CreateDirectory(newDir);
-                        }
-                        dirs.Push(subDir);
+                        Directory.CreateDirectory(newDir);
                     }
-                }
-                catch
-                {
-                    throw;
+                    dirs.Push(subDir);
                 }
             }
 
@@ -480,8 +473,7 @@ namespace ValteTia.Updater
         {
             string fullPath = Path.GetFullPath(fullName);
             string rootFull = Path.GetFullPath(root);
-            var rs = fullPath.Remove(0, rootFull.Length);
-            return rs;
+            return fullPath.Remove(0, rootFull.Length);
         }
     }
 }

@@ -45,13 +45,13 @@ namespace ValteTia.Updater
                 EnsureDirExsit();
                 if (GenerateCurrentFileSignAndSetFileInfos())
                 {
-                    UpdateManager um = new UpdateManager(_remoteConfigPath, _localConfigPath, _srcPath, _sourceHost, _signCfgHost);
+                    UpdateManager updateManager = new UpdateManager(_remoteConfigPath, _localConfigPath, _srcPath, _sourceHost, _signCfgHost);
 
-                    if (um.HasNewFiles(_fileInfos))
+                    if (updateManager.HasNewFiles(_fileInfos))
                     {
                         // Completion is not awaited, so (true, "ok") means the download was
                         // started, not finished.
-                        um.UpdateAsync();
+                        updateManager.UpdateAsync();
                     }
                 }
             }
@@ -109,8 +109,7 @@ namespace ValteTia.Updater
 
         private bool GenerateXml(ConfigOptions options)
         {
-           ConfiGenerator cg= new ConfiGenerator(options);
-           return cg.GenerateConfig();
+            return new ConfiGenerator(options).GenerateConfig();
         }
         /// <summary>
         /// 为当前系统中所有文件生成校验值并添加到文件配置列表
@@ -119,25 +118,25 @@ namespace ValteTia.Updater
         {
             // If no folder starts with a core name, di is null and di.FullName throws;
             // ExecuteUpdate returns that as (false, message).
-            var r0 = from cm in _coreModules
-                     let di = (from p in Directory.GetDirectories(_srcPath)
-                               select new DirectoryInfo(p)).Where(d => (d.Name.StartsWith(cm, StringComparison.OrdinalIgnoreCase)))
-                               .OrderByDescending(t => t.Name).FirstOrDefault()
-                     select new ConfigOptions(di.FullName, _srcPath, _localConfigPath, new[] { "cache", "user" });
+            var coreOptions = from cm in _coreModules
+                              let di = (from p in Directory.GetDirectories(_srcPath)
+                                        select new DirectoryInfo(p)).Where(d => (d.Name.StartsWith(cm, StringComparison.OrdinalIgnoreCase)))
+                                        .OrderByDescending(t => t.Name).FirstOrDefault()
+                              select new ConfigOptions(di.FullName, _srcPath, _localConfigPath, new[] { "cache", "user" });
 
             // All stops at the first false, so later listings, add-ons included, are not
             // generated.
-            if (r0.Do(op => _fileInfos.Add(op.TargetXmlName)).Select(GenerateXml).All(r => r))
+            if (coreOptions.Do(op => _fileInfos.Add(op.TargetXmlName)).Select(GenerateXml).All(r => r))
             {
-                var r1 = from m in _modules
-                         from p in Directory.GetDirectories(Path.Combine(_srcPath, m))
-                         select new DirectoryInfo(p) into d
-                         group d by d.Name.Split('_')[0] into dg
-                         let di = dg.OrderByDescending(t => t.Name).FirstOrDefault()
-                         select new ConfigOptions(di.FullName, _srcPath, _localConfigPath, new[] { "cache", "LocalStorage" });
+                var moduleOptions = from m in _modules
+                                    from p in Directory.GetDirectories(Path.Combine(_srcPath, m))
+                                    select new DirectoryInfo(p) into d
+                                    group d by d.Name.Split('_')[0] into dg
+                                    let di = dg.OrderByDescending(t => t.Name).FirstOrDefault()
+                                    select new ConfigOptions(di.FullName, _srcPath, _localConfigPath, new[] { "cache", "LocalStorage" });
 
                 // With no add-on folders this is true.
-                return r1.Do(op => _fileInfos.Add(op.TargetXmlName)).Select(GenerateXml).All(r => r);
+                return moduleOptions.Do(op => _fileInfos.Add(op.TargetXmlName)).Select(GenerateXml).All(r => r);
             }
             else
             {

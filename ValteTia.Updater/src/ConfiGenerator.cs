@@ -62,30 +62,30 @@ namespace ValteTia.Updater
 
         private void PopuAllDirectory(XmlDocument doc ,XmlElement root, DirectoryInfo dicInfo)
         {
-            foreach (var dic in dicInfo.GetFiles())
+            foreach (var file in dicInfo.GetFiles())
             {
-                if (dic.Name.EndsWith(".pdb")) continue;
-                if (_options.IgnoreFile.Contains(dic.Name, StringComparer.OrdinalIgnoreCase)) continue;
+                if (file.Name.EndsWith(".pdb")) continue;
+                if (_options.IgnoreFile.Contains(file.Name, StringComparer.OrdinalIgnoreCase)) continue;
 
-                var tempStr = dicInfo.FullName.Replace(_options.AppRootDir, "").Replace("\\", "/");
-                var rs = string.Empty;
-                if (tempStr != string.Empty)
+                var relativeDir = dicInfo.FullName.Replace(_options.AppRootDir, "").Replace("\\", "/");
+                var prefix = string.Empty;
+                if (relativeDir != string.Empty)
                 {
-                    var dictoryNames = tempStr.Split(new char[] { '/' }).Where(pp => !string.IsNullOrWhiteSpace(pp)).
+                    var folderNames = relativeDir.Split(new char[] { '/' }).Where(pp => !string.IsNullOrWhiteSpace(pp)).
                         Select(pp=>pp.Split('_')[0]).ToArray();
-                    rs = string.Join("/", dictoryNames) + "/";
+                    prefix = string.Join("/", folderNames) + "/";
                 }
 
 
                 var fileEle = doc.CreateElement("file");
-                fileEle.SetAttribute("path", rs + dic.Name);
-                fileEle.SetAttribute("url",  rs + dic.Name);
+                fileEle.SetAttribute("path", prefix + file.Name);
+                fileEle.SetAttribute("url",  prefix + file.Name);
 
-                var fver = FileVersionInfo.GetVersionInfo(dic.FullName).FileVersion;
+                var fver = FileVersionInfo.GetVersionInfo(file.FullName).FileVersion;
                 fileEle.SetAttribute("lastver", string.IsNullOrWhiteSpace(fver) ? "1.0.0.0" : fver);
-                fileEle.SetAttribute("size", dic.Length.ToString());
+                fileEle.SetAttribute("size", file.Length.ToString());
                 fileEle.SetAttribute("needRestart", "false");//暂时不存在重启的需求
-                fileEle.SetAttribute("hash", GetMD5HashFromFile(dic));
+                fileEle.SetAttribute("hash", GetMD5HashFromFile(file));
                 root.AppendChild(fileEle);
             }
 
@@ -100,20 +100,20 @@ namespace ValteTia.Updater
         protected string GetMD5HashFromFile(FileInfo fileInfo)
         {
 
-            byte[] retVal;
+            byte[] hash;
             using (FileStream fs = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
             {
-                retVal = md5.ComputeHash(fs);
+                hash = md5.ComputeHash(fs);
             }
 
 
             StringBuilder sb = new StringBuilder();
 
-            for (int i = 0; i < retVal.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
 
-                sb.Append(retVal[i].ToString("x2"));
+                sb.Append(hash[i].ToString("x2"));
 
             }
 
