@@ -99,20 +99,20 @@ namespace Lemon.Acc.UI.ViewModel
                 title.SetValue(TextBlock.BackgroundProperty, new BrushConverter().ConvertFromString("#00ffffff"));
                 title.SetValue(Grid.VerticalAlignmentProperty, VerticalAlignment.Top);
 
-                Trigger ton = new Trigger();
-                ton.Property = UIElement.IsMouseOverProperty;
-                ton.Value = true;
+                Trigger mouseOver = new Trigger();
+                mouseOver.Property = UIElement.IsMouseOverProperty;
+                mouseOver.Value = true;
                 //这句语句样式定义为表现表现行为，可以在触发行为时，触发对某一个其所对应的控件进行处理，这样下文就能与处理行为匹配上了
-                ton.Setters.Add(new Setter(Grid.BackgroundProperty, new BrushConverter().ConvertFromString("#FF44B449"), "Grid"));
-                template.Triggers.Add(ton);
+                mouseOver.Setters.Add(new Setter(Grid.BackgroundProperty, new BrushConverter().ConvertFromString("#FF44B449"), "Grid"));
+                template.Triggers.Add(mouseOver);
 
                 // Resets the hover colour, and for items with children closes the popup, when the
                 // mouse leaves.
-                Trigger toff = new Trigger();
-                toff.Property = UIElement.IsMouseOverProperty;
-                toff.Value = false;
-                toff.Setters.Add(new Setter(Grid.BackgroundProperty, new BrushConverter().ConvertFromString("#00ffffff"), "Grid"));
-                template.Triggers.Add(toff);
+                Trigger mouseOut = new Trigger();
+                mouseOut.Property = UIElement.IsMouseOverProperty;
+                mouseOut.Value = false;
+                mouseOut.Setters.Add(new Setter(Grid.BackgroundProperty, new BrushConverter().ConvertFromString("#00ffffff"), "Grid"));
+                template.Triggers.Add(mouseOut);
 
                 //如果有子菜单
                 if (item.Children.Count > 0)
@@ -128,21 +128,21 @@ namespace Lemon.Acc.UI.ViewModel
                     // trigger closes it.
                     popup.SetValue(Popup.StaysOpenProperty, true);
 
-                    var border2 = new FrameworkElementFactory(typeof(Border));
-                    popup.AppendChild(border2);
-                    border2.Name = "Border";
-                    border2.SetValue(Border.BackgroundProperty, new BrushConverter().ConvertFromString("#ffffff"));
-                    border2.SetValue(Border.PaddingProperty, new Thickness(10, 10, 0, 10));
-                    border2.SetValue(Border.BorderThicknessProperty, new Thickness(0, 1, 1, 1));
-                    border2.SetValue(Border.BorderBrushProperty, new BrushConverter().ConvertFromString("#E4E4E4"));
+                    var popupBorder = new FrameworkElementFactory(typeof(Border));
+                    popup.AppendChild(popupBorder);
+                    popupBorder.Name = "Border";
+                    popupBorder.SetValue(Border.BackgroundProperty, new BrushConverter().ConvertFromString("#ffffff"));
+                    popupBorder.SetValue(Border.PaddingProperty, new Thickness(10, 10, 0, 10));
+                    popupBorder.SetValue(Border.BorderThicknessProperty, new Thickness(0, 1, 1, 1));
+                    popupBorder.SetValue(Border.BorderBrushProperty, new BrushConverter().ConvertFromString("#E4E4E4"));
 
-                    var stack2 = new FrameworkElementFactory(typeof(StackPanel));
-                    border2.AppendChild(stack2);
+                    var popupItems = new FrameworkElementFactory(typeof(StackPanel));
+                    popupBorder.AppendChild(popupItems);
 
                     foreach (var sub in item.Children)
                     {
                         var subBtn = new FrameworkElementFactory(typeof(Button));
-                        stack2.AppendChild(subBtn);
+                        popupItems.AppendChild(subBtn);
                         subBtn.SetValue(Button.ContentProperty, sub.Node.FunctionName);
                         subBtn.SetValue(Button.CommandProperty, ClickCmd);
                         subBtn.SetValue(Button.CommandParameterProperty, sub.Node);
@@ -153,8 +153,8 @@ namespace Lemon.Acc.UI.ViewModel
 
                     // Only items with children get these setters, so leaf items never try to reach
                     // a popup that doesn't exist.
-                    ton.Setters.Add(new Setter(Popup.IsOpenProperty, true, "Popup"));
-                    toff.Setters.Add(new Setter(Popup.IsOpenProperty, false, "Popup"));
+                    mouseOver.Setters.Add(new Setter(Popup.IsOpenProperty, true, "Popup"));
+                    mouseOut.Setters.Add(new Setter(Popup.IsOpenProperty, false, "Popup"));
                 }
 
                 button.Template = template;
